@@ -1,0 +1,31 @@
+using RoR2;
+using UnityEngine;
+
+namespace Sora
+{
+    public class MPPickup : MonoBehaviour {
+        public GameObject baseObject;
+        public TeamFilter teamFilter;
+
+        private void Awake()
+        {
+            teamFilter = this.GetComponent<TeamFilter>();
+        }
+
+        /// <summary>
+        /// Fires every physics step while the collider overlaps. Destroying baseObject ends the
+        /// pickup.
+        /// </summary>
+        private void OnTriggerStay(Collider collider)
+        {
+            SoraBehaviour sora = collider.GetComponent<SoraBehaviour>();
+            if (sora)
+            {
+                // Only colliders carrying a SoraBehaviour collect the MP.
+                sora.AddMP(sora.immunityMPGain);
+                EffectManager.SimpleMuzzleFlash(Prefabs.mpEffect, collider.gameObject, "base", false);
+                GameObject.Destroy(baseObject);
+            }
+        }
+    }
+}
