@@ -16,7 +16,6 @@ using TMPro;
 using HudOverlayManager = On.RoR2.UI.HudOverlayManager;
 using UnityEngine.Networking;
 using static UnityEngine.ParticleSystem;
-using Sora.EntityStates;
 
 namespace Sora
 {
@@ -418,7 +417,7 @@ namespace Sora
             post.sharedProfile = post.profile;
             thunderHitEffect.GetComponentInChildren<Light>().color = Color.yellow;
 
-            Material material = null;
+            Material flashMaterial = null;
             foreach (var particles in thunderHitEffect.GetComponentsInChildren<ParticleSystemRenderer>(true))
             {
                 // Doubles every particle renderer of the strike, whatever its name.
@@ -435,11 +434,11 @@ namespace Sora
                     // The first ribbon's trail material is kept for Flash Lines. This relies on a
                     // LightningRibbon renderer coming before Flash Lines in the hierarchy walk;
                     // otherwise Flash Lines is given null.
-                    if (!material) material = particles.trailMaterial;
+                    if (!flashMaterial) flashMaterial = particles.trailMaterial;
                 }
                 if(name == "Flash Lines")
                 {
-                    particles.material = material;
+                    particles.material = flashMaterial;
                 }
                 if(name == "Sphere")
                 {
