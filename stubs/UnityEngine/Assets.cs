@@ -12,10 +12,18 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         internal Dictionary<string, Object> assets;
+        private static readonly List<AssetBundle> loaded = new List<AssetBundle>();
         public static AssetBundle LoadFromStream(Stream stream)
         {
-            using (var reader = new StreamReader(stream)) return new AssetBundle { assets = AssetText.Parse(reader.ReadToEnd()) };
+            using (var reader = new StreamReader(stream))
+            {
+                var bundle = new AssetBundle { assets = AssetText.Parse(reader.ReadToEnd()) };
+                loaded.Add(bundle);
+                return bundle;
+            }
         }
+        public void Unload(bool unloadAllLoadedObjects) { destroyed = true; loaded.Remove(this); }
+        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in loaded.ToArray()) b.Unload(unloadAllObjects); }
         public T LoadAsset<T>(string name) where T : Object => assets.TryGetValue(name, out var a) ? a as T : null;
         public Object LoadAsset(string name) => LoadAsset<Object>(name);
         public string[] GetAllAssetNames() => assets.Keys.ToArray();
