@@ -215,7 +215,27 @@ namespace RoR2
                 }
             }
             else grounded = false;
-            transform.position = pos;
+            transform.position = Separate(pos);
+        }
+
+        /// <summary>Bodies do not pass through each other, unless this one is on the fakeActor layer.</summary>
+        private Vector3 Separate(Vector3 pos)
+        {
+            var own = GetComponent<CapsuleCollider>();
+            var kcm = Motor;
+            if (!own || (kcm && kcm.collidableLayer == LayerIndex.fakeActor.intVal)) return pos;
+            foreach (var other in Host.Engine.roots.ToArray())
+            {
+                var c = other.GetComponent<CapsuleCollider>();
+                if (other == gameObject || !c || c.isTrigger || !other.GetComponent<CharacterBody>() || other.layer == LayerIndex.fakeActor.intVal) continue;
+                var o = other.transform.position;
+                var d = new Vector3(pos.x - o.x, 0, pos.z - o.z);
+                float min = own.radius + c.radius;
+                if (Mathf.Abs(pos.y - o.y) > (own.height + c.height) / 2 || d.magnitude >= min) continue;
+                if (d.sqrMagnitude < 1e-6f) d = -transform.forward;
+                pos = new Vector3(o.x, pos.y, o.z) + d.normalized * min;
+            }
+            return pos;
         }
     }
 
