@@ -158,6 +158,7 @@ namespace Sora
                 {
                     if (damageReport.victimBodyIndex == bodyIndex && damageReport.victimTeamIndex != TeamIndex.Player)
                     {
+                        Grant();
                     }
                 }
 
