@@ -214,7 +214,12 @@ namespace RoR2
                     if (sfx && !string.IsNullOrEmpty(sfx.landingSound)) AkSoundEngine.PostEvent(sfx.landingSound, gameObject);
                 }
             }
-            else grounded = false;
+            else
+            {
+                grounded = false;
+                // Ungrounding lifts a body off the ground, never into it.
+                if (pos.y < 0f) { pos.y = 0f; velocity.y = Mathf.Max(velocity.y, 0f); }
+            }
             transform.position = Separate(pos);
         }
 
