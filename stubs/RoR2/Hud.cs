@@ -39,8 +39,8 @@ namespace RoR2.UI
         private void OnEnable() => readOnlyInstanceList.Add(this);
         private void OnDisable() => readOnlyInstanceList.Remove(this);
 
-        /// <summary>Called by the game once a frame, after the Update pass.</summary>
-        public void RunUpdate() => On.RoR2.UI.HUD.Run(this);
+        /// <summary>Called by the game once a frame, after the Update pass; a throw is logged, as for any message.</summary>
+        public void RunUpdate() { try { On.RoR2.UI.HUD.Run(this); } catch (System.Exception e) { Host.Engine.errors.Add(e); } }
 
         /// <summary>The HUD's own update: follows the local user's body and shows its crosshair.</summary>
         internal void OwnUpdate()
