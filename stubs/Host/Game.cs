@@ -282,6 +282,7 @@ namespace Host
                 L("weapon state", State(p, "Weapon"));
                 L("position", V(p.transform.position));
                 L("velocity", V(p.characterMotor ? p.characterMotor.velocity : Vector3.zero));
+                L("aim", V(p.inputBank.aimDirection));
                 L("grounded", p.characterMotor && p.characterMotor.isGrounded);
                 L("health", F(p.healthComponent.health));
                 L("full health", F(p.healthComponent.fullHealth));
