@@ -29,7 +29,7 @@ namespace Sora
             for (int i = s.searchData.candidatesCount - 1; i >= 0; i--)
             {
                 ref SphereSearch.Candidate att = ref s.searchData.GetCandidate(i);
-                for (int e = i - 1; e >= 0; e--)
+                for (int e = i; e >= 0; e--)
                 {
                     ref SphereSearch.Candidate target = ref s.searchData.GetCandidate(e);
 
