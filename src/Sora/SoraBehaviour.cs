@@ -419,7 +419,7 @@ namespace Sora
                         }
 
                         if (indicator != null) {
-                            indicator.targetTransform = lockedTarget.transform;
+                            indicator.targetTransform = (bool)lockedTarget ? lockedTarget.transform : null;
                         }
                         
                         if (lockOn && melee && ranged && brackets && close) {
