@@ -1,3 +1,4 @@
+using System;
 using UnityEngine.Networking;
 
 namespace Unity
@@ -8,50 +9,30 @@ namespace Unity
     /// </summary>
     internal static class GeneratedNetworkCode
     {
-        public static void _WriteArrayString_None(NetworkWriter writer, string[] value)
+        public static void _WriteArrayString_None(NetworkWriter writer, string[] value) => WriteArray(writer, value, writer.Write);
+
+        public static string[] _ReadArrayString_None(NetworkReader reader) => ReadArray(reader, reader.ReadString);
+
+        public static void _WriteArraySingle_None(NetworkWriter writer, float[] value) => WriteArray(writer, value, writer.Write);
+
+        public static float[] _ReadArraySingle_None(NetworkReader reader) => ReadArray(reader, reader.ReadSingle);
+
+        private static void WriteArray<T>(NetworkWriter writer, T[] value, Action<T> write)
         {
-            if (value == null)
+            // A null array goes out as an empty one.
+            writer.Write((ushort)(value == null ? 0 : value.Length));
+            for (int i = 0; value != null && i < value.Length; i++)
             {
-                writer.Write((ushort)0);
-                return;
-            }
-            writer.Write((ushort)value.Length);
-            for (int i = 0; i < value.Length; i++)
-            {
-                writer.Write(value[i]);
+                write(value[i]);
             }
         }
 
-        public static string[] _ReadArrayString_None(NetworkReader reader)
+        private static T[] ReadArray<T>(NetworkReader reader, Func<T> read)
         {
-            string[] value = new string[reader.ReadUInt16()];
+            T[] value = new T[reader.ReadUInt16()];
             for (int i = 0; i < value.Length; i++)
             {
-                value[i] = reader.ReadString();
-            }
-            return value;
-        }
-
-        public static void _WriteArraySingle_None(NetworkWriter writer, float[] value)
-        {
-            if (value == null)
-            {
-                writer.Write((ushort)0);
-                return;
-            }
-            writer.Write((ushort)value.Length);
-            for (int i = 0; i < value.Length; i++)
-            {
-                writer.Write(value[i]);
-            }
-        }
-
-        public static float[] _ReadArraySingle_None(NetworkReader reader)
-        {
-            float[] value = new float[reader.ReadUInt16()];
-            for (int i = 0; i < value.Length; i++)
-            {
-                value[i] = reader.ReadSingle();
+                value[i] = read();
             }
             return value;
         }
