@@ -299,7 +299,9 @@ namespace RoR2
             var nearest = new Dictionary<HealthComponent, (HurtBox box, float distance)>();
             foreach (var hurtBox in HurtBox.Live())
             {
-                float d = Vector3.Distance(hurtBox.transform.position, position);
+                // Measured to the hurtbox collider's surface, as ProjectileImpactExplosion's contact is.
+                var collider = hurtBox.GetComponent<Collider>();
+                float d = Mathf.Max(0f, Vector3.Distance(hurtBox.transform.position, position) - (collider ? collider.worldExtent : 0f));
                 if (d > radius) continue;
                 var victim = hurtBox.healthComponent;
                 if (!nearest.TryGetValue(victim, out var best) || d < best.distance) nearest[victim] = (hurtBox, d);
