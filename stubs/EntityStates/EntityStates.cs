@@ -82,7 +82,6 @@ namespace EntityStates
         protected float damageStat => characterBody ? characterBody.damage : 0f;
         protected float attackSpeedStat => characterBody ? characterBody.attackSpeed : 1f;
         protected float moveSpeedStat => characterBody ? characterBody.moveSpeed : 0f;
-        protected float critStat => characterBody ? characterBody.crit : 0f;
         protected bool isGrounded => characterMotor && characterMotor.isGrounded;
 
         public override void OnEnter() { base.OnEnter(); }
@@ -250,7 +249,6 @@ namespace RoR2
         public SerializableEntityStateType mainStateType;
         public EntityState state { get; private set; }
         private EntityState nextState;
-        public NetworkStateMachine networker;
 
         private void Awake()
         {
@@ -276,8 +274,6 @@ namespace RoR2
             SetNextState(newNextState);
             return true;
         }
-        public bool IsInMainState() => state != null && state.GetType() == mainStateType.stateType;
-        public bool HasPendingState() => nextState != null;
 
         private void FixedUpdate()
         {

@@ -91,7 +91,6 @@ namespace RoR2
         [NonSerialized] public CharacterMaster master;
         [NonSerialized] public float spreadBloomAngle;
         private readonly Dictionary<BuffDef, int> buffs = new Dictionary<BuffDef, int>();
-        private readonly List<(BuffDef buff, float end)> timedBuffs = new List<(BuffDef, float)>();
 
         private float Stat(float b, float l) => b + l * (level - 1);
         public float maxHealth => Stat(baseMaxHealth, levelMaxHealth);
@@ -119,19 +118,15 @@ namespace RoR2
         private void Awake()
         {
             if (!coreTransform) coreTransform = transform;
+            // A body spawns at full health.
+            var h = healthComponent;
+            if (h) h.health = maxHealth;
         }
 
         private void Start()
         {
-            var h = healthComponent;
-            if (h) h.health = maxHealth;
             var skins = modelLocator && modelLocator.modelTransform ? modelLocator.modelTransform.GetComponent<ModelSkinController>() : null;
             if (skins) skins.ApplySkin((int)skinIndex);
-        }
-
-        private void FixedUpdate()
-        {
-            foreach (var t in timedBuffs.Where(t => t.end <= Time.time).ToArray()) { timedBuffs.Remove(t); RemoveBuff(t.buff); }
         }
 
         public bool HasBuff(BuffDef buff) => buff != null && buffs.TryGetValue(buff, out var n) && n > 0;
@@ -144,11 +139,6 @@ namespace RoR2
         public void RemoveBuff(BuffDef buff)
         {
             if (buff != null && GetBuffCount(buff) > 0) buffs[buff] = buff.canStack ? GetBuffCount(buff) - 1 : 0;
-        }
-        public void AddTimedBuff(BuffDef buff, float duration)
-        {
-            AddBuff(buff);
-            timedBuffs.Add((buff, Time.time + duration));
         }
         public bool RollCrit() => Util.CheckRoll(crit);
         public void AddSpreadBloom(float value) => spreadBloomAngle += value;
@@ -329,7 +319,6 @@ namespace RoR2
         }
         public NameTransformPair[] transformPairs = new NameTransformPair[0];
         public Transform FindChild(string childName) => transformPairs.FirstOrDefault(p => p.name == childName).transform;
-        public int FindChildIndex(string childName) => Array.FindIndex(transformPairs, p => p.name == childName);
     }
 
     public class TemporaryOverlay : MonoBehaviour { }
@@ -487,7 +476,6 @@ namespace RoR2
             return i < 0 ? BodyIndex.None : (BodyIndex)i;
         }
         public static GameObject FindBodyPrefab(string bodyName) => Host.Catalogs.bodies.FirstOrDefault(b => b.name == bodyName);
-        public static GameObject GetBodyPrefab(BodyIndex index) => (int)index >= 0 && (int)index < Host.Catalogs.bodies.Count ? Host.Catalogs.bodies[(int)index] : null;
     }
 
     public static class ItemCatalog
@@ -520,7 +508,6 @@ namespace RoR2
             s1 = (b << 37) | (b >> 27);
             return result;
         }
-        public ulong nextUlong => Next();
         public bool nextBool => (Next() >> 63) == 1;
         public float nextNormalizedFloat => (Next() >> 40) / (float)(1UL << 24);
         public int RangeInt(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : minInclusive + (int)(Next() % (ulong)(maxExclusive - minInclusive));

@@ -375,7 +375,6 @@ namespace RoR2
     public class EffectDef
     {
         public GameObject prefab;
-        public string prefabName => prefab ? prefab.name : null;
         public EffectDef(GameObject prefab) { this.prefab = prefab; }
     }
 
@@ -384,7 +383,6 @@ namespace RoR2
         public string soundName = "";
         public bool parentToReferencedTransform;
         public bool positionAtReferencedTransform;
-        public bool applyScale;
     }
 
     public static class EffectManager
@@ -444,8 +442,6 @@ namespace RoR2
         public float radius;
         public float forceMagnitude;
         public float forceCoefficientAtEdge;
-        /// <summary>Held only.</summary>
-        public float damping;
 
         private void FixedUpdate()
         {

@@ -11,7 +11,6 @@ namespace RoR2.UI
     {
         [System.NonSerialized] public HUD hud;
         [System.NonSerialized] public GameObject targetBodyObject;
-        public CharacterBody targetCharacterBody => targetBodyObject ? targetBodyObject.GetComponent<CharacterBody>() : null;
     }
 
     public class CrosshairController : MonoBehaviour

@@ -28,7 +28,6 @@ namespace RoR2
         public float maxDistanceFilter = float.PositiveInfinity;
         public float minAngleFilter;
         public float maxAngleFilter = 180f;
-        public GameObject viewer;
 
         public IEnumerable<CandidateInfo> candidatesEnumerable { get; set; } = Enumerable.Empty<CandidateInfo>();
 

@@ -23,7 +23,6 @@ namespace RoR2.Skills
         public string[] keywordTokens = new string[0];
 
         public virtual BaseSkillInstanceData OnAssigned(GenericSkill skillSlot) => null;
-        public virtual void OnUnassigned(GenericSkill skillSlot) { }
         public virtual bool CanExecute(GenericSkill skillSlot) => IsReady(skillSlot);
         public virtual bool IsReady(GenericSkill skillSlot) =>
             skillSlot.stock >= requiredStock && skillSlot.stateMachine && skillSlot.stateMachine.CanInterruptState(interruptPriority);
@@ -63,15 +62,12 @@ namespace RoR2
     {
         public SkillFamily _skillFamily;
         public string skillName;
-        public bool hideInCharacterSelect;
         [NonSerialized] public SkillDef skillDef;
         [NonSerialized] public BaseSkillInstanceData skillInstanceData;
         [NonSerialized] public int stock;
         [NonSerialized] public float rechargeStopwatch;
 
-        public SkillFamily skillFamily => _skillFamily;
         public SkillDef defaultSkillDef => _skillFamily ? _skillFamily.defaultSkillDef : null;
-        public SkillDef baseSkill => defaultSkillDef;
         public int maxStock => skillDef ? skillDef.baseMaxStock : 0;
         public Sprite icon => skillDef ? skillDef.icon : null;
         public CharacterBody characterBody => GetComponent<CharacterBody>();
@@ -127,6 +123,5 @@ namespace RoR2
         }
         public GenericSkill primary, secondary, utility, special;
         public PassiveSkill passiveSkill;
-        public GenericSkill[] allSkills => GetComponents<GenericSkill>();
     }
 }

@@ -26,7 +26,6 @@ namespace UnityEngine
         public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in loaded.ToArray()) b.Unload(unloadAllObjects); }
         public T LoadAsset<T>(string name) where T : Object => assets.TryGetValue(name, out var a) ? a as T : null;
         public Object LoadAsset(string name) => LoadAsset<Object>(name);
-        public string[] GetAllAssetNames() => assets.Keys.ToArray();
     }
 
     /// <summary>An animator controller: for each state, the windows (normalized time) where a float curve is 1.</summary>
@@ -49,20 +48,16 @@ namespace UnityEngine
 
         public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
         public void SetFloat(string name, float value) => floats[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
         public void SetBool(string name, bool value) => bools[name] = value;
         public void SetTrigger(string name) => triggers.Add(name);
-        public void SetInteger(string name, int value) => floats[name] = value;
         public int GetLayerIndex(string layerName)
         {
             int i = layerNames.IndexOf(layerName);
             if (i < 0) { layerNames.Add(layerName); i = layerNames.Count - 1; }
             return i;
         }
-        public string GetLayerName(int layer) => layer < layerNames.Count ? layerNames[layer] : "";
         /// <summary>The state a layer plays, for the game's status.</summary>
         public string CurrentState(int layer) => layerStates.TryGetValue(layer, out var s) ? s : null;
-        public float NormalizedTime(int layer) => layerTimes.TryGetValue(layer, out var t) ? t : 0f;
 
         public void Play(string stateName, int layer = 0) => Play(stateName, layer, 0f);
         public void Play(string stateName, int layer, float normalizedTime)
@@ -71,8 +66,6 @@ namespace UnityEngine
             layerStates[layer] = stateName; layerTimes[layer] = normalizedTime; layerSpeedParams.Remove(layer);
             Apply();
         }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer) => Play(stateName, layer);
-        public void CrossFade(string stateName, float duration, int layer) => Play(stateName, layer);
         /// <summary>Plays a state whose clip (one second long) advances at the rate held in a float parameter.</summary>
         internal void PlayWithRate(string stateName, int layer, string rateParam)
         {

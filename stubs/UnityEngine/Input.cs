@@ -23,7 +23,6 @@ namespace UnityEngine
 
         /// <summary>True during the step in which the key went down.</summary>
         public static bool GetKeyDown(KeyCode key) => HostInput.down.Contains(key);
-        public static bool GetKey(KeyCode key) => HostInput.held.Contains(key) || HostInput.down.Contains(key);
         /// <summary>Only the wheel is set up: one step of the wheel is ±1 (positive away from the player).</summary>
         public static float GetAxis(string axisName) =>
             axisName == ScrollWheelAxis ? HostInput.wheel : throw new ArgumentException("Input axis " + axisName + " is not set up");
@@ -40,7 +39,6 @@ namespace Rewired
 
         public float GetAxis(int actionId) => axes.TryGetValue(actionId, out var v) ? v : 0f;
         public bool GetButtonDown(int actionId) => pressed.Contains(actionId);
-        public bool GetButton(int actionId) => pressed.Contains(actionId);
 
         // Host side.
         public void SetAxis(int actionId, float value) => axes[actionId] = value;

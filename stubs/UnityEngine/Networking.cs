@@ -54,9 +54,6 @@ namespace UnityEngine.Networking
         private static readonly Dictionary<(Type, int), CmdDelegate> rpcs = new Dictionary<(Type, int), CmdDelegate>();
 
         public bool isServer => NetworkServer.active;
-        public bool isClient => NetworkClient.active;
-        /// <summary>Everything is the host's own.</summary>
-        public bool hasAuthority => true;
         public NetworkInstanceId netId => GetComponentInParent<NetworkIdentity>()?.netId ?? default;
 
         public static void RegisterCommandDelegate(Type invokeClass, int cmdHash, CmdDelegate func) => commands[(invokeClass, cmdHash)] = func;
@@ -169,11 +166,9 @@ namespace UnityEngine.Networking
         private ulong TakeLE(int bytes) { ulong v = 0; for (int i = 0; i < bytes; i++) v |= (ulong)Take() << (8 * i); return v; }
 
         public byte ReadByte() => Take();
-        public bool ReadBoolean() => Take() != 0;
         public short ReadInt16() => (short)TakeLE(2);
         public ushort ReadUInt16() => (ushort)TakeLE(2);
         public int ReadInt32() => (int)TakeLE(4);
-        public uint ReadUInt32() => (uint)TakeLE(4);
         public float ReadSingle() => BitConverter.ToSingle(BitConverter.GetBytes(ReadInt32()), 0);
         public string ReadString()
         {

@@ -46,7 +46,6 @@ namespace UnityEngine
         public float mass = 1f;
         /// <summary>Fraction of the velocity lost per second.</summary>
         public float drag;
-        public bool useGravity = true;
         public bool isKinematic;
     }
 

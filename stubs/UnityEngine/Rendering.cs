@@ -52,23 +52,17 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => textures[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var v) ? v : null;
         public void SetTextureScale(string name, Vector2 value) => textureScales[name] = value;
-        public Vector2 GetTextureScale(string name) => textureScales.TryGetValue(name, out var v) ? v : Vector2.one;
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
-        public void SetInt(string name, int value) => floats[name] = value;
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out var v) ? v : default;
         public void SetVector(string name, Vector4 value) => vectors[name] = value;
-        public Vector4 GetVector(string name) => vectors.TryGetValue(name, out var v) ? v : default;
-        public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public class Renderer : Component
     {
         public bool enabled = true;
-        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         [SerializeField] private Material[] m_Materials = new Material[1];
         // This renderer's own copies, made on the first read of material(s); a clone makes its own.
         private Material[] own = new Material[1];
@@ -139,7 +133,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public Color color = Color.white;
-        public float intensity = 1f;
         public float range = 10f;
     }
 }
@@ -174,8 +167,6 @@ namespace UnityEngine.Events
         public PersistentCallGroup m_PersistentCalls = new PersistentCallGroup();
         [NonSerialized] private List<UnityAction> listeners = new List<UnityAction>();
 
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void Invoke() { foreach (var call in listeners.ToArray()) call(); }
     }
 }
