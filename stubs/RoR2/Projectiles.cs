@@ -160,6 +160,24 @@ namespace RoR2.Projectile
             var controller = c.GetComponent<ProjectileController>();
             return controller ? controller.owner : null;
         }
+        /// <summary>Fires the projectile's overlap attack with its damage, read every step: a reflected projectile changes owner, team and damage type in flight.</summary>
+        internal static bool Fire(Component c, OverlapAttack attack, GameObject effect, float procCoefficient, float damageCoefficient)
+        {
+            var damage = c.GetComponent<ProjectileDamage>();
+            attack.attacker = Owner(c);
+            attack.inflictor = c.gameObject;
+            attack.teamIndex = Team(c);
+            attack.hitBoxGroup = Group(c);
+            attack.hitEffectPrefab = effect;
+            attack.procCoefficient = procCoefficient;
+            attack.damage = damage ? damage.damage * damageCoefficient : 0f;
+            attack.isCrit = damage && damage.crit;
+            attack.damageType = damage ? damage.damageType : DamageType.Generic;
+            attack.damageColorIndex = damage ? damage.damageColorIndex : DamageColorIndex.Default;
+            attack.forceVector = c.transform.forward * (damage ? damage.force : 0f);
+            return attack.Fire();
+        }
+
         internal static HitBoxGroup Group(Component c) => c.GetComponent<HitBoxGroup>() ?? c.GetComponentInChildren<HitBoxGroup>(true);
     }
 
@@ -175,21 +193,8 @@ namespace RoR2.Projectile
 
         private void FixedUpdate()
         {
-            var damage = GetComponent<ProjectileDamage>();
             if (attack == null) attack = new OverlapAttack();
-            // Read every step: a reflected projectile changes owner, team and damage type in flight.
-            attack.attacker = ProjectileParts.Owner(this);
-            attack.inflictor = gameObject;
-            attack.teamIndex = ProjectileParts.Team(this);
-            attack.hitBoxGroup = ProjectileParts.Group(this);
-            attack.hitEffectPrefab = impactEffect;
-            attack.procCoefficient = overlapProcCoefficient;
-            attack.damage = damage ? damage.damage * damageCoefficient : 0f;
-            attack.isCrit = damage && damage.crit;
-            attack.damageType = damage ? damage.damageType : DamageType.Generic;
-            attack.damageColorIndex = damage ? damage.damageColorIndex : DamageColorIndex.Default;
-            attack.forceVector = transform.forward * (damage ? damage.force : 0f);
-            if (attack.Fire()) onServerHit?.Invoke();
+            if (ProjectileParts.Fire(this, attack, impactEffect, overlapProcCoefficient, damageCoefficient)) onServerHit?.Invoke();
         }
     }
 
@@ -312,22 +317,7 @@ namespace RoR2.Projectile
             }
         }
 
-        private void Fire()
-        {
-            var damage = GetComponent<ProjectileDamage>();
-            attack.attacker = ProjectileParts.Owner(this);
-            attack.inflictor = gameObject;
-            attack.teamIndex = ProjectileParts.Team(this);
-            attack.hitBoxGroup = ProjectileParts.Group(this);
-            attack.hitEffectPrefab = impactEffect;
-            attack.procCoefficient = overlapProcCoefficient;
-            attack.damage = damage ? damage.damage * damageCoefficient : 0f;
-            attack.isCrit = damage && damage.crit;
-            attack.damageType = damage ? damage.damageType : DamageType.Generic;
-            attack.damageColorIndex = damage ? damage.damageColorIndex : DamageColorIndex.Default;
-            attack.forceVector = transform.forward * (damage ? damage.force : 0f);
-            attack.Fire();
-        }
+        private void Fire() => ProjectileParts.Fire(this, attack, impactEffect, overlapProcCoefficient, damageCoefficient);
 
         private void StopLoop()
         {
