@@ -57,7 +57,7 @@ namespace Tests
             Assert.Equal(LayerIndex.fakeActor.intVal, game.player.gameObject.layer);
             game.Tick(5);
             Assert.False(lemurian.characterMotor.isGrounded);
-            Assert.Equal(0f, lemurian.transform.position.y);
+            Assert.True(lemurian.transform.position.y > 0f);
             game.Tick(21);
             Assert.False(SetStateOnHurt.IsStunned(wisp.gameObject));
         }

@@ -214,7 +214,7 @@ namespace EntityStates.Merc
     public class GroundLight : BaseState
     {
         /// <summary>Knockback of a swing.</summary>
-        public static float forceMagnitude = 16f;
+        public static float forceMagnitude = 400f;
         /// <summary>Length of the hit pause when a swing lands.</summary>
         public static float hitPauseDuration = 0.1f;
         /// <summary>A combo swing's length, before the plug-in's own scaling.</summary>

@@ -336,7 +336,7 @@ namespace Host
                 L("projectile", $"{proj.name.Replace("(Clone)", "")} owner #{(proj.owner && proj.owner.GetComponent<CharacterBody>() ? Number(proj.owner.GetComponent<CharacterBody>()).ToString() : "-")} team {proj.teamFilter?.teamIndex} at {V(proj.transform.position)}");
             L("sounds posted", string.Join(", ", Sound.posted.Skip(soundsSeen).Select(x => x.eventName ?? x.eventId.ToString())));
             soundsSeen = Sound.posted.Count;
-            L("sounds playing", string.Join(", ", Sound.playing.Select(x => x.eventName ?? x.eventId.ToString())));
+            L("sounds playing", string.Join(", ", Sound.playing.Select(x => x.eventName ?? x.eventId.ToString()).Distinct()));
             L("music playing", MusicController.instance && MusicController.instance.isPlaying);
             L("achievements", string.Join(", ", localUser.earnedAchievements));
             foreach (var e in Engine.errors) L("error", e.GetType().Name + ": " + e.Message);
