@@ -27,12 +27,6 @@ namespace UnityEngine
         internal override float LocalExtent => radius;
     }
 
-    public class BoxCollider : Collider
-    {
-        public Vector3 size = Vector3.one;
-        internal override float LocalExtent => Mathf.Max(size.x, Mathf.Max(size.y, size.z)) / 2f;
-    }
-
     public class CapsuleCollider : Collider
     {
         public float radius = 0.5f;
