@@ -28,7 +28,6 @@ namespace Host
         public HUD hud;
         public GameObject display;
         public readonly List<CharacterBody> bodies = new List<CharacterBody>();
-        public readonly List<BaseUnityPlugin> plugins;
         public Vector3 move, aim = Vector3.forward;
         private readonly HashSet<string> held = new HashSet<string>(), pressed = new HashSet<string>();
         private int soundsSeen;
@@ -44,7 +43,7 @@ namespace Host
             if (configDir != null) Paths.ConfigPath = configDir;
             BaseContent();
 
-            plugins = Loader.LoadPlugins(plugin);
+            Loader.LoadPlugins(plugin);
             Engine.EndFrame();
             if (Engine.errors.Count > 0) throw new InvalidOperationException("the plug-in failed to load", Engine.errors[0]);
             BuildCatalogs();

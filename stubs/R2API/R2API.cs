@@ -20,18 +20,12 @@ namespace R2API
         public static bool AddEffect(GameObject effect) { Catalogs.effects.Add(new EffectDef(effect)); return true; }
         public static bool AddBuffDef(BuffDef def) { Catalogs.buffs.Add(def); return true; }
         public static bool AddUnlockableDef(UnlockableDef def) { Catalogs.unlockables.Add(def); return true; }
-        public static SerializableEntityStateTypeHolder AddEntityState<T>(out bool wasAdded) where T : EntityStates.EntityState
+        public static EntityStates.SerializableEntityStateType AddEntityState<T>(out bool wasAdded) where T : EntityStates.EntityState
         {
             wasAdded = !Catalogs.entityStates.Contains(typeof(T));
             if (wasAdded) Catalogs.entityStates.Add(typeof(T));
-            return new SerializableEntityStateTypeHolder(typeof(T));
+            return new EntityStates.SerializableEntityStateType(typeof(T));
         }
-    }
-
-    public struct SerializableEntityStateTypeHolder
-    {
-        public readonly EntityStates.SerializableEntityStateType type;
-        public SerializableEntityStateTypeHolder(Type t) { type = new EntityStates.SerializableEntityStateType(t); }
     }
 
     public static class PrefabAPI
