@@ -60,6 +60,7 @@ namespace Tests
             sora.currentMagic = 7;
             game.Press("skill4");
             game.Tick(500);
+            Assert.Equal(0, Count(Sounds.Play_Sora_UI_Fail));
             Assert.True(sora.inRecovery);
             Assert.InRange(sora.barImage.fillAmount, 0.49f, 0.51f);
             Assert.Equal("50", sora.currentMP.text);
@@ -67,6 +68,17 @@ namespace Tests
             int fails = Count(Sounds.Play_Sora_UI_Fail);
             Press(game, "skill4");
             Assert.Equal(fails + 1, Count(Sounds.Play_Sora_UI_Fail));
+
+            // A thrown kill's MP orb (0.12) lowers the bar by its value, and the countdown goes on from there.
+            var lemurian = game.SpawnAt("LemurianBody", 0, 8);
+            game.Tick();
+            game.Damage(game.Number(lemurian), lemurian.healthComponent.health - 1f, null);
+            float before = sora.mpValue;
+            game.Press("skill2");
+            game.Tick(75);
+            Assert.InRange(sora.mpValue, before - 0.2f, before - 0.19f);
+            game.Tick(50);
+            Assert.InRange(sora.mpValue, before - 0.25f, before - 0.24f);
 
             game.Tick(510);
             Assert.False(sora.inRecovery);
@@ -77,7 +89,7 @@ namespace Tests
             // 18 s into the next recovery a thrown kill's MP orb (0.12) covers the 0.1 left, before 20 s.
             game.Press("skill4");
             game.Tick(900);
-            var lemurian = game.SpawnAt("LemurianBody", 0, 8);
+            lemurian = game.SpawnAt("LemurianBody", 0, 8);
             game.Tick();
             game.Damage(game.Number(lemurian), lemurian.healthComponent.health - 1f, null);
             game.Press("skill2");

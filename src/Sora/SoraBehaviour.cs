@@ -319,6 +319,7 @@ namespace Sora
                     return;
                 }
                 mpValue = (mpValue - value);
+                recoveryStopwatch += value * recoveryDuration;
                 return;
             }
             mpValue = (mpValue + value);
@@ -493,7 +494,7 @@ namespace Sora
                         // becomes 1.
                         mpValue = Mathf.Clamp((float) Math.Round((decimal) mpValue, 2), 0f, 1f);
                         // This only plays the fail sound. It does not stop the skill.
-                        if (body.inputBank.skill4.justPressed && !PauseManager.isPaused && (inRecovery || mpValue < magicCosts[currentMagic])) {
+                        if (body.inputBank.skill4.justPressed && !PauseManager.isPaused && (inRecovery || (mpValue < magicCosts[currentMagic] && currentMagic != 7))) {
                             AkSoundEngine.PostEvent(Sounds.Play_Sora_UI_Fail, this.gameObject);
                         }
                         if (inRecovery && !PauseManager.isPaused) {
