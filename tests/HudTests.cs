@@ -23,6 +23,15 @@ namespace Tests
 
         private static void Kill(Game game, CharacterBody body) => game.Damage(game.Number(body), 100000f, null);
 
+        /// <summary>Throws the keyblade at a Lemurian left at 1 health, 8 ahead: the kill drops an MP orb.</summary>
+        private static void ThrowAtAWoundedLemurian(Game game)
+        {
+            var lemurian = game.SpawnAt("LemurianBody", 0, 8);
+            game.Tick();
+            game.Damage(game.Number(lemurian), lemurian.healthComponent.health - 1f, null);
+            game.Press("skill2");
+        }
+
         [Fact]
         public void TheWheelAndButtonsPickTheMagicWithinTheMenu()
         {
@@ -70,11 +79,8 @@ namespace Tests
             Assert.Equal(fails + 1, Count(Sounds.Play_Sora_UI_Fail));
 
             // A thrown kill's MP orb (0.12) lowers the bar by its value, and the countdown goes on from there.
-            var lemurian = game.SpawnAt("LemurianBody", 0, 8);
-            game.Tick();
-            game.Damage(game.Number(lemurian), lemurian.healthComponent.health - 1f, null);
+            ThrowAtAWoundedLemurian(game);
             float before = sora.mpValue;
-            game.Press("skill2");
             game.Tick(75);
             Assert.InRange(sora.mpValue, before - 0.2f, before - 0.19f);
             game.Tick(50);
@@ -89,10 +95,7 @@ namespace Tests
             // 18 s into the next recovery a thrown kill's MP orb (0.12) covers the 0.1 left, before 20 s.
             game.Press("skill4");
             game.Tick(900);
-            lemurian = game.SpawnAt("LemurianBody", 0, 8);
-            game.Tick();
-            game.Damage(game.Number(lemurian), lemurian.healthComponent.health - 1f, null);
-            game.Press("skill2");
+            ThrowAtAWoundedLemurian(game);
             game.Tick(75);
             Assert.False(sora.inRecovery);
             Assert.Equal(1f, sora.mpValue);
