@@ -34,6 +34,7 @@ namespace Tests
                 Assert.Equal(400 - 41.4f, e.healthComponent.health, 3);
                 Assert.Equal(DamageType.Stun1s | DamageType.AOE, e.healthComponent.LastHitDamageType);
             }
+            Assert.Contains(Sora.Prefabs.keyProjectile, Catalogs.networkPrefabs);
             var slot = game.player.skillLocator.secondary;
             Assert.Equal(0, slot.stock);
             game.Tick(245);

@@ -538,7 +538,7 @@ namespace Sora
 
             // Uses the same piercing bullet base as the blizzard bolt. Its first child is rescaled
             // to 2 x 5 x 3 for the thrown blade's reach.
-            keyProjectile = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/Commando/FMJRamping.prefab"), "SoraKeybladeProjectile", false);
+            keyProjectile = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/Commando/FMJRamping.prefab"), "SoraKeybladeProjectile", true);
             keyProjectile.transform.GetChild(0).transform.localScale = new Vector3(2, 5, 3);
             keyProjectile.AddComponent<ProjectileLoopSound>().loopSound = "Play_Sora_Throw_Loop";
             keyProjectile.GetComponent<RoR2.Projectile.ProjectileSimple>().desiredForwardSpeed = 80;
