@@ -238,8 +238,9 @@ namespace Sora
         [ClientRpc]
         public void RpcLockTarget() {
             // Nothing identifies the target on the wire. Each client toggles using its own local
-            // target, and a client without one does nothing, not even unlock.
-            if ((!target || this.isServer)) {
+            // target, and a client without one does nothing, not even unlock. The owner has
+            // already toggled locally and skips its own relay.
+            if ((!target || this.isServer || Util.HasEffectiveAuthority(this.gameObject))) {
                 return;
             }
             if ((!lockedTarget)) {
@@ -464,7 +465,7 @@ namespace Sora
                         // Searches trackerUpdateFrequency times per accumulated second, so 10
                         // means every 0.1. Subtracting rather than zeroing keeps the leftover
                         // time.
-                        trackerUpdateStopwatch += Time.fixedDeltaTime;
+                        trackerUpdateStopwatch += Time.deltaTime;
 
                         if (trackerUpdateStopwatch >= 1f / trackerUpdateFrequency) {
                             trackerUpdateStopwatch -= 1f / trackerUpdateFrequency;
