@@ -1090,8 +1090,9 @@ namespace EntityStates.SoraStates
             else
             {
                 // Wisdom's normal shots fire at 0.2, 0.35 and 0.5 s. The finisher fires nine shots
-                // between 0.1 and 1.5 s with growing damage, the last at 3 times damage.
-                if (base.fixedAge <= this.duration)
+                // between 0.1 and 1.5 s with growing damage, the last at 3 times damage. A move that
+                // never swung fires none.
+                if (hasSwung && base.fixedAge <= this.duration)
                 {
                     if (!isFinisher)
                     {

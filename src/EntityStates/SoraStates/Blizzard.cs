@@ -193,10 +193,9 @@ namespace EntityStates.SoraStates
             characterMotor.velocity.y = 0;
             characterMotor.velocity.x = Mathf.Clamp(characterMotor.velocity.x, -1f, 1f);
             characterMotor.velocity.z = Mathf.Clamp(characterMotor.velocity.z, -1f, 1f);
-            // Shoot runs on every peer, but only the authority sets shootDelay. AimDireciton is
-            // filled in the duration branch below, so the first-frame aim depends on the previous
-            // tick.
-            if (fixedAge >= shootDelay && !hasShot)
+            // Only the authority sets shootDelay, so only it shoots. AimDireciton is filled in the
+            // duration branch below, so the first-frame aim depends on the previous tick.
+            if (isAuthority && fixedAge >= shootDelay && !hasShot)
             {
                 Shoot();
             }

@@ -57,7 +57,7 @@ namespace EntityStates.SoraStates
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (fixedAge >= shootDelay && !hasShot)
+            if (isAuthority && fixedAge >= shootDelay && !hasShot)
             {
                 // The sphere spawns 2.5 units above the body along the aim ray, with zero damage
                 // and no crit. Its effect comes entirely from the prefab.
