@@ -322,7 +322,7 @@ namespace EntityStates.SoraStates
 					{
 						// The effect is spawned only with the first hit and removed after 1
 						// second.
-						obj = UnityEngine.Object.Instantiate(Sora.Assets.FireEffect, base.transform.position, Quaternion.Euler(base.characterDirection.forward));
+						obj = UnityEngine.Object.Instantiate(Sora.Assets.FireEffect, base.transform.position, Quaternion.LookRotation(base.characterDirection.forward));
 						UnityEngine.Object.Destroy(this.obj, 1f);
 						SphereAttack(radiu1, dista1, damge1, procc1);
 						fired1 = true;

@@ -217,7 +217,7 @@ namespace EntityStates.SoraStates
             this.characterModel.baseRendererInfos[5].defaultMaterial = Sora.Assets.BaseMaterial000;
             this.characterModel.baseRendererInfos[6].defaultMaterial = Sora.Assets.BaseMaterial001;
             this.characterAnimator.runtimeAnimatorController = Sora.Assets.BaseController;
-            GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion2, base.transform.position, Quaternion.Euler(this.characterModel.transform.forward));
+            GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion2, base.transform.position, Quaternion.LookRotation(this.characterModel.transform.forward));
             UnityEngine.Object.Destroy(obj, 1f);
             this.characterAnimator.Play("Idle", 0);
         }
@@ -254,7 +254,7 @@ namespace EntityStates.SoraStates
                 this.characterModel.baseRendererInfos[5].defaultMaterial = Sora.Assets.ValourMaterial000;
                 this.characterModel.baseRendererInfos[6].defaultMaterial = Sora.Assets.ValourMaterial001;
                 this.characterAnimator.runtimeAnimatorController = Sora.Assets.ValourController;
-                GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion2, base.transform.position, Quaternion.Euler(this.characterModel.transform.forward));
+                GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion2, base.transform.position, Quaternion.LookRotation(this.characterModel.transform.forward));
                 UnityEngine.Object.Destroy(obj, 1f);
             }
         }
@@ -284,7 +284,7 @@ namespace EntityStates.SoraStates
                 this.characterModel.baseRendererInfos[5].defaultMaterial = Sora.Assets.WisdomMaterial000;
                 this.characterModel.baseRendererInfos[6].defaultMaterial = Sora.Assets.WisdomMaterial001;
                 this.characterAnimator.runtimeAnimatorController = Sora.Assets.WisdomController;
-                GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion2, base.transform.position, Quaternion.Euler(this.characterModel.transform.forward));
+                GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion2, base.transform.position, Quaternion.LookRotation(this.characterModel.transform.forward));
                 UnityEngine.Object.Destroy(obj, 1f);
             }
         }
@@ -314,7 +314,7 @@ namespace EntityStates.SoraStates
                 this.characterModel.baseRendererInfos[5].defaultMaterial = Sora.Assets.MasterMaterial000;
                 this.characterModel.baseRendererInfos[6].defaultMaterial = Sora.Assets.MasterMaterial001;
                 this.characterAnimator.runtimeAnimatorController = Sora.Assets.MasterController;
-                GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion2, base.transform.position, Quaternion.Euler(this.characterModel.transform.forward));
+                GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion2, base.transform.position, Quaternion.LookRotation(this.characterModel.transform.forward));
                 UnityEngine.Object.Destroy(obj, 1f);
             }
         }

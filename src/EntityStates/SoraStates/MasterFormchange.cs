@@ -31,7 +31,7 @@ namespace EntityStates.SoraStates
                 base.PlayAnimation("Body", "Drive Explosion", "", 1f);
                 AkSoundEngine.PostEvent(1172985579, base.characterBody.gameObject);
                 this.started = true;
-                this.obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion1, base.transform.position, Quaternion.Euler(base.characterDirection.forward));
+                this.obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion1, base.transform.position, Quaternion.LookRotation(base.characterDirection.forward));
                 UnityEngine.Object.Destroy(this.obj, 1f);
                 // Both buffs last exactly ChangeDelay, so the character cannot be hurt until the
                 // form change fires.

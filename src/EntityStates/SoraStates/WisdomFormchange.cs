@@ -29,7 +29,7 @@ namespace EntityStates.SoraStates
                 PlayAnimation("Body", "Drive Explosion", "", 1.0f);
                 AkSoundEngine.PostEvent(2409669269, characterBody.gameObject);
                 started = true;
-                obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion1, base.transform.position, UnityEngine.Quaternion.Euler(characterDirection.forward));
+                obj = UnityEngine.Object.Instantiate<GameObject>(Sora.Assets.DriveExplosion1, base.transform.position, UnityEngine.Quaternion.LookRotation(characterDirection.forward));
                 UnityEngine.Object.Destroy(obj, 1f);
                 characterBody.AddTimedBuff(RoR2.BuffIndex.CloakSpeed, ChangeDelay);
                 characterBody.AddTimedBuff(RoR2.BuffIndex.Immune, ChangeDelay);
