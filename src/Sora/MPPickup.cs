@@ -6,6 +6,7 @@ namespace Sora
     public class MPPickup : MonoBehaviour {
         public GameObject baseObject;
         public TeamFilter teamFilter;
+        private bool used;
 
         private void Awake()
         {
@@ -14,13 +15,14 @@ namespace Sora
 
         /// <summary>
         /// Fires every physics step while the collider overlaps. Destroying baseObject ends the
-        /// pickup.
+        /// pickup, and used keeps it to one grant until the destroy takes effect.
         /// </summary>
         private void OnTriggerStay(Collider collider)
         {
             SoraBehaviour sora = collider.GetComponent<SoraBehaviour>();
-            if (sora)
+            if (sora && !used)
             {
+                used = true;
                 // Only colliders carrying a SoraBehaviour collect the MP.
                 sora.AddMP(sora.immunityMPGain);
                 EffectManager.SimpleMuzzleFlash(Prefabs.mpEffect, collider.gameObject, "base", false);

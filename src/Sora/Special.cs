@@ -416,7 +416,8 @@ namespace Sora
                     if (!proj.owner)
                     {
                         Destroy(proj.gameObject);
-                        return;
+                        y++;
+                        continue;
                     }
 
                     var body = proj.owner.GetComponent<CharacterBody>();

@@ -11,11 +11,13 @@ namespace Sora
     /// </summary>
     internal class Utility : SoraBaseState
     {
+        private bool handedOn;
+
         public override void OnEnter()
         {
             base.OnEnter();
             behaviour.canExecute = false;
-            // Cleared by Dodge and Dash on exit, not by this state.
+            // Cleared by Dodge and Dash on exit, or by this state if it ends before handing on.
             behaviour.canInterrupt = true;
             // 76 of the 100 values pass, so about 76% of uses play the line.
             if (RoR2Application.rng.RangeInt(0, 100) <= 75 && !shadow)
@@ -35,11 +37,13 @@ namespace Sora
                 {
                     if (fixedAge >= 0.15f)
                     {
+                        handedOn = true;
                         outer.SetNextState(new Dash());
                     }
                 }
                 else
                 {
+                    handedOn = true;
                     outer.SetNextState(new Dodge());
                 }
             }
@@ -47,6 +51,11 @@ namespace Sora
 
         public override void OnExit()
         {
+            if (!handedOn)
+            {
+                behaviour.canExecute = true;
+                behaviour.canInterrupt = false;
+            }
             base.OnExit();
         }
 
