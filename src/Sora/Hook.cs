@@ -22,7 +22,7 @@ namespace Sora
                 if (damageReport.damageInfo.attacker)
                 {
                     var chara = damageReport.damageInfo.attacker.GetComponent<SoraBehaviour>();
-                    if (chara && damageReport.damageInfo.damageType == (RoR2.DamageType)262144)
+                    if (chara && damageReport.damageInfo.damageType == RoR2.DamageType.CrippleOnHit)
                     {
                         // Later death handlers see Generic instead of this marker value.
                         damageReport.damageInfo.damageType = RoR2.DamageType.Generic;
@@ -30,7 +30,7 @@ namespace Sora
                     }
                     // The orb takes the killer's team and pulls toward the killer's core, so it
                     // returns mana to the killer.
-                    if (damageReport.victim && damageReport.attackerBody && chara && damageReport.damageInfo.damageType == (RoR2.DamageType)524320)
+                    if (damageReport.victim && damageReport.attackerBody && chara && damageReport.damageInfo.damageType == (RoR2.DamageType.Stun1s | RoR2.DamageType.AOE))
                     {
                         GameObject mp = GameObject.Instantiate(Prefabs.mpOrb, damageReport.victim.transform.position, UnityEngine.Random.rotation);
                         mp.GetComponent<RoR2.TeamFilter>().teamIndex = damageReport.attackerBody.teamComponent.teamIndex;
@@ -50,7 +50,7 @@ namespace Sora
                     var att = damageInfo.attacker.GetComponent<RoR2.CharacterBody>();
                     if (att && att.healthComponent && self.body.HasBuff(Prefabs.reflect))
                     {
-                        RoR2.DamageInfo slash = new RoR2.DamageInfo
+                        RoR2.DamageInfo reflectedDamage = new RoR2.DamageInfo
                         {
                             position = att.corePosition,
                             damage = damageInfo.damage,
@@ -61,10 +61,10 @@ namespace Sora
                             attacker = self.gameObject,
                             procCoefficient = damageInfo.procCoefficient,
                             damageColorIndex = damageInfo.damageColorIndex,
-                            damageType = damageInfo.damageType | (RoR2.DamageType)32,
+                            damageType = damageInfo.damageType | RoR2.DamageType.Stun1s,
                             procChainMask = damageInfo.procChainMask
                         };
-                        att.healthComponent.TakeDamage(slash);
+                        att.healthComponent.TakeDamage(reflectedDamage);
                         // The original hit is marked rejected before orig runs; the attacker takes
                         // the copy instead.
                         damageInfo.rejected = true;
@@ -73,11 +73,11 @@ namespace Sora
                         {
                             // With neither motor, mass stays 0 and the push below has no force.
                             float mass = 0;
-                            var chara = att.GetComponent<RoR2.RigidbodyMotor>();
+                            var rigidbodyMotor = att.GetComponent<RoR2.RigidbodyMotor>();
                             if (att.characterMotor)
                                 mass = att.characterMotor.mass;
-                            else if (chara)
-                                mass = chara.mass;
+                            else if (rigidbodyMotor)
+                                mass = rigidbodyMotor.mass;
 
                             // The push scales with the attacker's mass, so light and heavy bodies
                             // move alike: mass 100 gives a force of 100 × 22 = 2200 away from the
@@ -85,10 +85,10 @@ namespace Sora
                             att.healthComponent.TakeDamageForce((att.footPosition - self.body.footPosition).normalized * mass * 22, true, false);
                         }
                     }
-                    var chara2 = damageInfo.attacker.GetComponent<SoraBehaviour>();
+                    var chara = damageInfo.attacker.GetComponent<SoraBehaviour>();
                     // Only targets without a CharacterMotor qualify; knockback is dropped and a
                     // coin flip decides a 0.5 s stun.
-                    if (chara2 && chara2.inRecovery && damageInfo.damageType == (RoR2.DamageType)64 && !self.body.characterMotor)
+                    if (chara && chara.inRecovery && damageInfo.damageType == RoR2.DamageType.BypassOneShotProtection && !self.body.characterMotor)
                     {
                         damageInfo.force = Vector3.zero;
                         if (RoR2.RoR2Application.rng.nextBool)
