@@ -26,7 +26,7 @@ namespace Sora
     [BepInDependency("com.bepis.r2api.sound", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("com.bepis.r2api.language", BepInDependency.DependencyFlags.HardDependency)]
     [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.EveryoneNeedSameModVersion)]
-    [BepInPlugin("com.Garterio.Sora", "Sora", "1.0.1")]
+    [BepInPlugin(MODUID, MODNAME, VERSION)]
     public class MainPlugin : BaseUnityPlugin
     {
         public const string MODUID = "com.Garterio.Sora";
@@ -73,9 +73,9 @@ namespace Sora
         {
             // WaitForCompletion blocks until the Commando body is loaded, which keeps the whole
             // setup synchronous inside Awake.
-            GameObject hANDCharacter = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Commando/CommandoBody.prefab").WaitForCompletion();
+            GameObject commandoBody = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Commando/CommandoBody.prefab").WaitForCompletion();
             // The clone is registered as a network prefab so that it can spawn in multiplayer.
-            characterPrefab = PrefabAPI.InstantiateClone(hANDCharacter, "SoraBody", true);
+            characterPrefab = PrefabAPI.InstantiateClone(commandoBody, "SoraBody", true);
             // The owning client has authority over this body's networked object.
             characterPrefab.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
             characterPrefab.AddComponent<SoraBehaviour>();
@@ -212,30 +212,30 @@ namespace Sora
             ModelSkinController modelSkinController = gameObject.AddComponent<ModelSkinController>();
             // All ten skins share the same renderer infos and root object and differ only by the
             // name passed in.
-            SkinDef skinDef = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Default"));
-            SkinDef soraSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Valor"));
-            SkinDef sora2Skin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Wisdom"));
-            SkinDef sora3Skin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Limit"));
-            SkinDef sora4Skin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Master"));
-            SkinDef sora5Skin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Final"));
-            SkinDef sora6Skin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Anti"));
-            SkinDef sora7Skin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Christmas"));
-            SkinDef sora8Skin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Halloween"));
-            SkinDef sora9Skin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Riku"));
+            SkinDef defaultSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Default"));
+            SkinDef valorSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Valor"));
+            SkinDef wisdomSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Wisdom"));
+            SkinDef limitSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Limit"));
+            SkinDef masterSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Master"));
+            SkinDef finalSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Final"));
+            SkinDef antiSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Anti"));
+            SkinDef christmasSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Christmas"));
+            SkinDef halloweenSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Halloween"));
+            SkinDef rikuSkin = LoadoutAPI.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(rendererInfos, gameObject, "Riku"));
             // The array order is the skin index. Index 0 ("Default") is what skinIndex 0 selects,
             // and RegisterCharacter takes index 6 for the darkened copy.
             modelSkinController.skins = new SkinDef[]
                 {
-                    skinDef,
-                    soraSkin,
-                    sora2Skin,
-                    sora3Skin,
-                    sora4Skin,
-                    sora5Skin,
-                    sora6Skin,
-                    sora7Skin,
-                    sora8Skin,
-                    sora9Skin
+                    defaultSkin,
+                    valorSkin,
+                    wisdomSkin,
+                    limitSkin,
+                    masterSkin,
+                    finalSkin,
+                    antiSkin,
+                    christmasSkin,
+                    halloweenSkin,
+                    rikuSkin
                 };
             HealthComponent healthComponent = characterPrefab.GetComponent<HealthComponent>();
             // Starting health equals the unscaled base of 110.
@@ -261,16 +261,15 @@ namespace Sora
             sfxLocator.aliveLoopStop = "";
             // The Rigidbody mass of 100 is set separately from the motor mass of 160 above.
             characterPrefab.GetComponent<Rigidbody>().mass = 100f;
-            Collider[] componentsInChildren2 = model.GetComponentsInChildren<Collider>();
+            Collider[] colliders = model.GetComponentsInChildren<Collider>();
             HurtBoxGroup hurtBoxGroup = model.AddComponent<HurtBoxGroup>();
-            List<HurtBox> list2 = new List<HurtBox>();
-            Collider[] array = componentsInChildren2;
+            List<HurtBox> hurtBoxes = new List<HurtBox>();
             // Every collider under the model becomes a bullseye hurtbox on the entityPrecise
             // layer, and the last collider processed ends up as mainHurtBox. If the model has no
             // colliders, hurtBoxes is empty and no main hurtbox is set.
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < colliders.Length; i++)
             {
-                HurtBox hurtBox = array[i].gameObject.AddComponent<HurtBox>();
+                HurtBox hurtBox = colliders[i].gameObject.AddComponent<HurtBox>();
                 hurtBox.gameObject.layer = LayerIndex.entityPrecise.intVal;
                 hurtBox.healthComponent = healthComponent;
                 hurtBox.isBullseye = true;
@@ -279,9 +278,9 @@ namespace Sora
                 hurtBox.indexInGroup = 0;
                 hurtBoxGroup.mainHurtBox = hurtBox;
                 hurtBoxGroup.bullseyeCount = 1;
-                list2.Add(hurtBox);
+                hurtBoxes.Add(hurtBox);
             }
-            hurtBoxGroup.hurtBoxes = list2.ToArray();
+            hurtBoxGroup.hurtBoxes = hurtBoxes.ToArray();
             Utils.CreateHitbox("Slash", model.transform, new Vector3(4.2f, 4.2f, 5.7f)).transform.localPosition = new Vector3(0f, 1f, 1.5f);
             // The finisher box shares the slash box's centre and is slightly larger on every axis.
             Utils.CreateHitbox("FinisherSlash", model.transform, new Vector3(4.5f, 4.5f, 6.2f)).transform.localPosition = new Vector3(0f, 1f, 1.5f);
@@ -373,8 +372,8 @@ namespace Sora
             // shadowMaster is kept in a static field so the darkened copy can be spawned from
             // other code after registration.
             shadowMaster = PrefabAPI.InstantiateClone(Prefabs.Load<GameObject>("RoR2/Base/Merc/MercMonsterMaster.prefab"), "HeartlessMaster", true);
-            CharacterMaster component2 = shadowMaster.GetComponent<CharacterMaster>();
-            component2.bodyPrefab = HeartlessSora;
+            CharacterMaster heartlessMaster = shadowMaster.GetComponent<CharacterMaster>();
+            heartlessMaster.bodyPrefab = HeartlessSora;
             ContentAddition.AddBody(HeartlessSora);
             ContentAddition.AddMaster(shadowMaster);
         }
