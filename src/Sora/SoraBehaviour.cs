@@ -421,7 +421,7 @@ namespace Sora
                         }
 
                         if (indicator != null) {
-                            indicator.targetTransform = (bool)lockedTarget ? lockedTarget.transform : null;
+                            indicator.targetTransform = lockedTarget ? lockedTarget.transform : null;
                         }
                         
                         if (lockOn && melee && ranged && brackets && close) {
@@ -475,7 +475,7 @@ namespace Sora
                             SearchForTarget(aimRay);
                             
                             if (indicator != null) {
-                                indicator.targetTransform = (bool)target ? target.transform : null;
+                                indicator.targetTransform = target ? target.transform : null;
                             }
                         }
                     } 
@@ -555,35 +555,35 @@ namespace Sora
                                 magicSelections[i].stopwatch += Time.fixedDeltaTime;
                                 float t = curve.Evaluate(magicSelections[i].stopwatch / 0.35f);
 
-                                Color dark = new(0.1226415f, 0.1226415f, 0.1226415f, 0f);
-                                Color transparent = new(0.1226415f, 0.1226415f, 0.1226415f, 0.6f);
+                                Color clearShade = new(0.1226415f, 0.1226415f, 0.1226415f, 0f);
+                                Color darkShade = new(0.1226415f, 0.1226415f, 0.1226415f, 0.6f);
                                 Color red = new(0.75f, 0f, 0f, 0.666f);
 
                                 // Recovery flags every slot. Otherwise index 7 is never flagged
                                 // for low meter.
                                 bool insufficientMP = inRecovery || (mpValue < magicCosts[i] && i != 7);
 
-                                Color one = isActive ? transparent : dark;
-                                Color two = isActive ? dark : transparent;
+                                Color fromColor = isActive ? darkShade : clearShade;
+                                Color toColor = isActive ? clearShade : darkShade;
 
                                 // The active slot fades from alpha 0.6 to 0, and the others from 0
                                 // to 0.6. Flagged slots show red at once.
-                                magicSelections[i].selection.color = insufficientMP ? red : Color.Lerp(one, two, t);
+                                magicSelections[i].selection.color = insufficientMP ? red : Color.Lerp(fromColor, toColor, t);
                                 Vector3 far = new(110f, pos);
                                 Vector3 close = new(135f, pos);
 
                                 // The active slot slides from x 135 to 110 and the others from 110
                                 // to 135. The active slot also grows from 1 to 1.1.
-                                Vector3 one2 = isActive ? close : far;
-                                Vector3 two2 = isActive ? far : close;
+                                Vector3 fromPosition = isActive ? close : far;
+                                Vector3 toPosition = isActive ? far : close;
 
-                                magicSelections[i].transform.localPosition = Vector3.Lerp(one2, two2, t);
+                                magicSelections[i].transform.localPosition = Vector3.Lerp(fromPosition, toPosition, t);
                                 Vector3 big = Vector3.one * 1.1f;
                                 Vector3 small = Vector3.one;
 
-                                Vector3 one3 = isActive ? small : big;
-                                Vector3 two3 = isActive ? big : small;
-                                magicSelections[i].transform.localScale = Vector3.Lerp(one3, two3, t);
+                                Vector3 fromScale = isActive ? small : big;
+                                Vector3 toScale = isActive ? big : small;
+                                magicSelections[i].transform.localScale = Vector3.Lerp(fromScale, toScale, t);
                             }
                         }
                         
@@ -718,16 +718,16 @@ namespace Sora
                     componentsInChildren[i].text = "100";
                 }
             }
-            Image[] componentsInChildren2 = mpBar.GetComponentsInChildren<Image>();
-            for (int j = 0; j < componentsInChildren2.Length; j++) {
-                if (componentsInChildren2[j] && componentsInChildren2[j].gameObject) {
+            Image[] images = mpBar.GetComponentsInChildren<Image>();
+            for (int j = 0; j < images.Length; j++) {
+                if (images[j] && images[j].gameObject) {
                     // Object destruction waits until the end of the frame, so indexes 0 and 3 of
                     // this array stay valid while the loop runs.
-                    if (componentsInChildren2[j] != componentsInChildren2[3] && componentsInChildren2[j] != componentsInChildren2[0]) {
-                        UnityEngine.Object.Destroy(componentsInChildren2[j].gameObject);
+                    if (images[j] != images[3] && images[j] != images[0]) {
+                        UnityEngine.Object.Destroy(images[j].gameObject);
                     }
-                    if (componentsInChildren2[j] == componentsInChildren2[3]) {
-                        barImage = componentsInChildren2[j];
+                    if (images[j] == images[3]) {
+                        barImage = images[j];
                         barImage.color = mpColor;
                         barImage.type = Image.Type.Filled;
                         barImage.fillMethod = Image.FillMethod.Horizontal;
@@ -898,8 +898,7 @@ namespace Sora
         /// data.
         /// </summary>
         public override bool OnSerialize(NetworkWriter writer, bool forceAll) {
-            bool flag = default(bool);
-            return flag;
+            return false;
         }
 
         public override void OnDeserialize(NetworkReader reader, bool initialState) {
