@@ -60,7 +60,7 @@ namespace Sora
 
         internal static GameObject reflectShieldEffect;
 
-        internal static GameObject fireSPinEffect;
+        internal static GameObject fireSpinEffect;
 
         internal static GameObject hitEffect;
         internal static GameObject recoveryHitEffect;
@@ -193,7 +193,6 @@ namespace Sora
             
 
             shadowEncounter = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/ShadowClone/ShadowCloneEncounter.prefab"), "HeartlessEncounter", true);
-            var bossGroupController = shadowEncounter.GetComponent<BossGroup>();
 
             attackIcon = Assets.Load<Sprite>("attackIcon");
             recoveryAttackIcon = Assets.Load<Sprite>("recoveryAttackIcon");
@@ -233,10 +232,10 @@ namespace Sora
 
             // This is an effect, not a projectile ghost. The ghost controller is removed, and
             // DestroyOnParticleEnd cleans it up once the particles finish.
-            fireSPinEffect = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/ElementalRings/FireTornadoGhost.prefab"), "SoraFireSPinEffect", false);
-            fireSPinEffect.AddComponent<DestroyOnParticleEnd>();
-            UnityEngine.Object.Destroy(fireSPinEffect.GetComponent<RoR2.Projectile.ProjectileGhostController>());
-            foreach (var particles in fireSPinEffect.GetComponentsInChildren<ParticleSystemRenderer>(true))
+            fireSpinEffect = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/ElementalRings/FireTornadoGhost.prefab"), "SoraFireSPinEffect", false);
+            fireSpinEffect.AddComponent<DestroyOnParticleEnd>();
+            UnityEngine.Object.Destroy(fireSpinEffect.GetComponent<RoR2.Projectile.ProjectileGhostController>());
+            foreach (var particles in fireSpinEffect.GetComponentsInChildren<ParticleSystemRenderer>(true))
             {
                 string name = particles.name;
                 // Names are matched exactly; a renamed child is simply skipped. A z scale of 0.05
@@ -260,7 +259,7 @@ namespace Sora
                 main.simulationSpeed = 2f;
                 main.duration = 0.6f;
             }
-            Utils.RegisterEffect(fireSPinEffect, -1, "", true);
+            Utils.RegisterEffect(fireSpinEffect, -1, "", true);
             
             
             reflectShieldEffect = Assets.Load<GameObject>("ReflectShield");
@@ -367,16 +366,16 @@ namespace Sora
             waterProjectile = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/Mage/MageFireboltBasic.prefab"), "SoraWaterProjectile", true);
             waterProjectile.AddComponent<ProjectileLoopSound>().loopSound = "Play_Sora_Water_Projectile";
             waterProjectile.GetComponent<RoR2.Projectile.ProjectileController>().ghostPrefab = waterProjectileGhost;
-            var oof = waterProjectile.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>();
-            oof.impactEffect = waterImpactEffect;
-            oof.blastRadius = 15;
+            var impactExplosion = waterProjectile.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>();
+            impactExplosion.impactEffect = waterImpactEffect;
+            impactExplosion.blastRadius = 15;
             // Overrides whatever damage type the mage bolt carried.
             waterProjectile.GetComponent<RoR2.Projectile.ProjectileDamage>().damageType = DamageType.Generic;
-            var projectileMPG = waterProjectile.GetComponent<RoR2.Projectile.ProjectileSimple>();
+            var projectileSimple = waterProjectile.GetComponent<RoR2.Projectile.ProjectileSimple>();
             // At 55 units per second for 4 seconds, the bolt travels at most about 220 units
             // before it expires.
-            projectileMPG.desiredForwardSpeed = 55;
-            projectileMPG.lifetime = 4;
+            projectileSimple.desiredForwardSpeed = 55;
+            projectileSimple.lifetime = 4;
             ContentAddition.AddProjectile(waterProjectile);
 
             // Built from a plain asset and cloned without network registration. The
@@ -396,7 +395,7 @@ namespace Sora
             PrefabAPI.RegisterNetworkPrefab(magnetProjectile);
             magnetProjectile.AddComponent<DestroyOnTimer>().duration = 6.3f;
 
-            var particles2 = magnetProjectile.GetComponentsInChildren<ParticleSystemRenderer>();
+            var magnetParticles = magnetProjectile.GetComponentsInChildren<ParticleSystemRenderer>();
             Material newMat = UnityEngine.Object.Instantiate(Load<Material>("RoR2/Base/artifactworld/matArtifactShellExplosionIndicator.mat"));
             newMat.SetTexture("_RemapTex", Load<Texture2D>("RoR2/Base/Common/ColorRamps/texRampShield.png"));
             newMat.SetTexture("_Cloud1Tex", Load<Texture2D>("RoR2/Base/Common/VFX/texLightning2Mask.png"));
@@ -405,7 +404,7 @@ namespace Sora
             newMat.SetColor("_TintColor", new Color(0.48235f, 0.28235f, 1));
             // Only the last particle renderer in hierarchy order gets the lightning shell
             // material.
-            particles2[particles2.Length - 1].material = newMat;
+            magnetParticles[magnetParticles.Length - 1].material = newMat;
             ContentAddition.AddProjectile(magnetProjectile);
 
 
@@ -469,22 +468,22 @@ namespace Sora
             UnityEngine.Object.Destroy(aeroDotZone.GetComponentInChildren<RoR2.TeamAreaIndicator>());
             // At least three mesh renderers are expected. Only the second is kept, restyled and
             // stretched 6 times along z; the first and third are destroyed.
-            var indicator1 = aeroDotZone.GetComponentsInChildren<MeshRenderer>(true);
-            indicator1[1].material = Load<Material>("RoR2/Base/Captain/matCaptainSupplyDropAreaIndicator2.mat");
-            indicator1[1].transform.localScale = new Vector3(1, 1, 6);
-            UnityEngine.Object.Destroy(indicator1[0].gameObject);
-            UnityEngine.Object.Destroy(indicator1[2].gameObject);
+            var indicators = aeroDotZone.GetComponentsInChildren<MeshRenderer>(true);
+            indicators[1].material = Load<Material>("RoR2/Base/Captain/matCaptainSupplyDropAreaIndicator2.mat");
+            indicators[1].transform.localScale = new Vector3(1, 1, 6);
+            UnityEngine.Object.Destroy(indicators[0].gameObject);
+            UnityEngine.Object.Destroy(indicators[2].gameObject);
 
             foreach (var particles in aeroDotZone.GetComponentsInChildren<ParticleSystem>(true))
             {
                 UnityEngine.Object.Destroy(particles.gameObject);
             }
 
-            var hitbox1 = aeroDotZone.GetComponentInChildren<HitBox>(true);
+            var aeroHitbox = aeroDotZone.GetComponentInChildren<HitBox>(true);
             // Two copies of the hitbox are added, turned 25 and 70 degrees about Y, so with the
             // original there are three overlapping boxes fanning out.
-            var oof1 = UnityEngine.Object.Instantiate(hitbox1, hitbox1.transform.position, Quaternion.Euler(0,25,0), hitbox1.transform.parent);
-            var oof2 = UnityEngine.Object.Instantiate(hitbox1, hitbox1.transform.position, Quaternion.Euler(0,70,0), hitbox1.transform.parent);
+            UnityEngine.Object.Instantiate(aeroHitbox, aeroHitbox.transform.position, Quaternion.Euler(0,25,0), aeroHitbox.transform.parent);
+            UnityEngine.Object.Instantiate(aeroHitbox, aeroHitbox.transform.position, Quaternion.Euler(0,70,0), aeroHitbox.transform.parent);
             var hitboxes = aeroDotZone.GetComponentsInChildren<HitBox>(true);
             foreach(var h in hitboxes)
             {
@@ -496,9 +495,9 @@ namespace Sora
 
             // The wind visual is parented to the zone, tripled in size and dropped 5 units, so it
             // moves and dies with the zone.
-            GameObject obj2 = UnityEngine.Object.Instantiate(Assets.Load<GameObject>("AeroEffect"), aeroDotZone.transform.position, Quaternion.identity, aeroDotZone.transform);
-            obj2.transform.localScale = Vector3.one * 3; 
-            obj2.transform.localPosition = new Vector3(0, -5,0);
+            GameObject aeroEffect = UnityEngine.Object.Instantiate(Assets.Load<GameObject>("AeroEffect"), aeroDotZone.transform.position, Quaternion.identity, aeroDotZone.transform);
+            aeroEffect.transform.localScale = Vector3.one * 3; 
+            aeroEffect.transform.localPosition = new Vector3(0, -5,0);
             // The curve starts the zone at 0.35 of its size and eases it up to full size.
             Utils.AddScaleComponent(aeroDotZone, 0.30f, AnimationCurve.EaseInOut(0, 0.35f, 1f, 1f));
             aeroDotZone.GetComponentInChildren<UnityEngine.Light>().color = new Color(0.5f,1,1);
