@@ -128,20 +128,19 @@ namespace Sora
                             // The seed is the player's health truncated to an integer, so 112.7
                             // health gives seed 112.
                             DirectorSpawnRequest directorSpawnRequest = new DirectorSpawnRequest(Prefabs.shadowSpawnCard, rule, new Xoroshiro128Plus((ulong)characterBody.healthComponent.health));
-                            directorSpawnRequest.teamIndexOverride = new TeamIndex?(TeamIndex.Monster);
+                            directorSpawnRequest.teamIndexOverride = TeamIndex.Monster;
                             directorSpawnRequest.ignoreTeamMemberLimit = true;
                             CombatSquad combatSquad = null;
-                            DirectorSpawnRequest directorSpawnRequest2 = directorSpawnRequest;
                             // Called once per spawned instance. The first call creates the combat
                             // squad that all spawned masters join.
-                            directorSpawnRequest2.onSpawnedServer = (Action<SpawnCard.SpawnResult>)Delegate.Combine(directorSpawnRequest2.onSpawnedServer, new Action<SpawnCard.SpawnResult>(delegate (SpawnCard.SpawnResult result)
+                            directorSpawnRequest.onSpawnedServer += delegate (SpawnCard.SpawnResult result)
                             {
                                 if (!combatSquad)
                                 {
                                     combatSquad = GameObject.Instantiate(Prefabs.shadowEncounter).GetComponent<CombatSquad>();
                                 }
                                 combatSquad.AddMember(result.spawnedInstance.GetComponent<CharacterMaster>());
-                            }));
+                            };
                             // The callback above runs inside this call, so combatSquad is set
                             // afterwards only if something spawned.
                             DirectorCore.instance.TrySpawnObject(directorSpawnRequest);

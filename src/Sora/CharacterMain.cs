@@ -49,7 +49,7 @@ namespace Sora
                     outer.SetNextState(new GlideState());
                 }
 
-                float velocityY = (float)this.characterMotor.velocity.y;
+                float velocityY = this.characterMotor.velocity.y;
                 if (!characterBody.characterMotor.disableAirControlUntilCollision && velocityY < 0f)
                 {
                     // This eases only a downward speed toward the hover speed. A larger

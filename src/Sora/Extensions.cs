@@ -28,13 +28,13 @@ namespace Sora
             // visited.
             for (int i = s.searchData.candidatesCount - 1; i >= 0; i--)
             {
-                ref SphereSearch.Candidate att = ref s.searchData.GetCandidate(i);
+                ref SphereSearch.Candidate candidate = ref s.searchData.GetCandidate(i);
                 for (int e = i; e >= 0; e--)
                 {
                     ref SphereSearch.Candidate target = ref s.searchData.GetCandidate(e);
 
-                    if (att.hurtBox.healthComponent == target.hurtBox.healthComponent && att.hurtBox && att.hurtBox.healthComponent && !att.hurtBox.healthComponent.alive
-                        || att.hurtBox.healthComponent.health <= 0f)
+                    if (candidate.hurtBox.healthComponent == target.hurtBox.healthComponent && candidate.hurtBox && candidate.hurtBox.healthComponent && !candidate.hurtBox.healthComponent.alive
+                        || candidate.hurtBox.healthComponent.health <= 0f)
                     {
                         s.searchData.RemoveCandidate(i);
                         break;
@@ -47,9 +47,9 @@ namespace Sora
         {
             for (int i = s.searchData.candidatesCount - 1; i >= 0; i--)
             {
-                ref SphereSearch.Candidate att = ref s.searchData.GetCandidate(i);
+                ref SphereSearch.Candidate candidate = ref s.searchData.GetCandidate(i);
 
-                if (att.hurtBox == target)
+                if (candidate.hurtBox == target)
                 {
                     s.searchData.RemoveCandidate(i);
                     // Removes only the last matching candidate.

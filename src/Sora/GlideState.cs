@@ -90,7 +90,7 @@ namespace Sora
             // glideSpeed 2 × 0.02 s gives 0.28 units per tick.
             characterMotor.rootMotion += characterDirection.moveVector * moveSpeedStat * behaviour.glideSpeed * Time.fixedDeltaTime;
 
-            float velocityY = (float)this.characterMotor.velocity.y;
+            float velocityY = this.characterMotor.velocity.y;
 
             if (velocityY < 0f)
             {

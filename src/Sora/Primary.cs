@@ -237,7 +237,7 @@ namespace Sora
                     }
                 }
                 
-                bool flag = overlapAttack.FireMeleeOverlap(animator, "Curve", hitResults);
+                bool hitThisTick = overlapAttack.FireMeleeOverlap(animator, "Curve", hitResults);
 
                 if (inRecovery)
                 {
@@ -254,9 +254,9 @@ namespace Sora
                     }
                 }
 
-                hasHit |= flag;
+                hasHit |= hitThisTick;
 
-                if (flag)
+                if (hitThisTick)
                 {
                     // A pause starts only when none is running. The cached motor and animator
                     // state are restored once hitPauseTimer reaches 0.
@@ -315,21 +315,21 @@ namespace Sora
                     remap = Util.Remap(targetDistance / behaviour.minMeleeDistance, 0f, 1f, 1f, 0f);
                 }
 
-                Vector3 a = Vector3.zero;
+                Vector3 motion = Vector3.zero;
 
                 if (inRecovery && lockedTarget)
                 {
                     // Close to a locked target after a hit, inside half of minMeleeDistance, the
                     // push drops the remap and speed scaling.
-                    a = hasHit && target && targetDistance < behaviour.minMeleeDistance / 2f ? direction * selfForceMagnitude * Time.fixedDeltaTime : direction * selfForceMagnitude * behaviour.selfForceMult * remap * speedScale * Time.fixedDeltaTime;
+                    motion = hasHit && target && targetDistance < behaviour.minMeleeDistance / 2f ? direction * selfForceMagnitude * Time.fixedDeltaTime : direction * selfForceMagnitude * behaviour.selfForceMult * remap * speedScale * Time.fixedDeltaTime;
                 }
                 else
                 {
                     // Outside recovery lock-on, speedScale is clamped to 1..2.
-                    a = direction * (hasHit ? selfForceMagnitude * behaviour.selfForceMult * remap : selfForceMagnitude) * Mathf.Clamp(speedScale, 1, 2) * Time.fixedDeltaTime;
+                    motion = direction * (hasHit ? selfForceMagnitude * behaviour.selfForceMult * remap : selfForceMagnitude) * Mathf.Clamp(speedScale, 1, 2) * Time.fixedDeltaTime;
                 }
 
-                characterMotor.rootMotion += a;
+                characterMotor.rootMotion += motion;
             }
 
             // The stopwatch stops during a hit pause, which lengthens the swing by the pause.

@@ -30,7 +30,7 @@ namespace Sora
         public static readonly uint Play_Sora_VO_EN_Magic = 2077025319u;
         public static readonly uint Play_Sora_VO_EN_Reflect = 2245901385u;
         public static readonly uint Play_Sora_VO_EN_Light = 2327301278u;
-        public static readonly uint lay_Sora_VO_EN_Death = 2678856762u;
+        public static readonly uint Play_Sora_VO_EN_Death = 2678856762u;
         public static readonly uint Play_Sora_VO_EN_Thunder = 3486985108u;
         public static readonly uint Play_Sora_VO_EN_Freeze = 3678672783u;
         public static readonly uint Play_Sora_VO_EN_Attack = 3692497046u;

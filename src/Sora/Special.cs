@@ -61,7 +61,7 @@ namespace Sora
                     direction = GetAimRay().direction;
                     overlapAttack = InitMeleeOverlap(fireDamage, Prefabs.Load<GameObject>("RoR2/Base/Common/VFX/OmniExplosionVFXQuick.prefab"), modelTransform, "Fire");
                     overlapAttack.damageType = DamageType.IgniteOnHit;
-                    EffectManager.SimpleMuzzleFlash(Prefabs.fireSPinEffect, gameObject, "center", false);
+                    EffectManager.SimpleMuzzleFlash(Prefabs.fireSpinEffect, gameObject, "center", false);
                     VO = riku ? Sounds.Play_Riku_VO_Magic : jp_VO ? Sounds.Play_Sora_VO_JP_Fire : Sounds.Play_Sora_VO_EN_Fire;
                     AkSoundEngine.PostEvent(Sounds.Play_Sora_Fire_Cast, gameObject);
                     AkSoundEngine.PostEvent(Sounds.Play_Sora_Fire_Fire, gameObject);
@@ -333,7 +333,7 @@ namespace Sora
         /// Heals teammates inside the search radius, skipping this character. The distinct filter
         /// counts each entity once even when it has several hurtboxes.
         /// </summary>
-        private void AllyHeal(float healVALUE)
+        private void AllyHeal(float healValue)
         {
             search.origin = characterBody.footPosition;
             TeamMask teamMask = default(TeamMask);
@@ -345,7 +345,7 @@ namespace Sora
                     EffectManager.SimpleEffect(Prefabs.cureEffect, hurtBox.healthComponent.transform.position, Quaternion.identity, false);
                     if (NetworkServer.active)
                     {
-                        hurtBox.healthComponent.Heal(healVALUE, default(ProcChainMask), true);
+                        hurtBox.healthComponent.Heal(healValue, default(ProcChainMask), true);
                     }
                 }
             }
@@ -393,8 +393,8 @@ namespace Sora
             List<ProjectileController> instancesList = InstanceTracker.GetInstancesList<ProjectileController>();
             List<ProjectileController> entityList = new List<ProjectileController>();
             int i = 0;
-            int catalogEntriesCount = instancesList.Count;
-            while (i < catalogEntriesCount)
+            int instancesCount = instancesList.Count;
+            while (i < instancesCount)
             {
                 ProjectileController proj = instancesList[i];
                 // Projectiles flagged cannotBeDeleted and those of this team are left alone.
@@ -406,8 +406,8 @@ namespace Sora
             }
 
             int y = 0;
-            int target = entityList.Count;
-            while (y < target)
+            int count = entityList.Count;
+            while (y < count)
             {
                 var proj = entityList[y];
                 // The Unity null check drops projectiles destroyed since they were collected.
