@@ -14,7 +14,7 @@ namespace EntityStates.SoraStates
         public float maxTrackingDistance = 20f;
         public float maxTrackingAngle = 300f;
         public float trackerUpdateFrequency = 10f;
-        private readonly BullseyeSearch search2 = new BullseyeSearch();
+        private readonly BullseyeSearch search = new BullseyeSearch();
         private HurtBox trackingTarget;
         private CharacterBody characterBody;
         private TeamComponent teamComponent;
@@ -70,7 +70,7 @@ namespace EntityStates.SoraStates
                 Ray aimRay = new Ray(this.inputBank.aimOrigin, this.inputBank.aimDirection);
                 this.SearchForTarget(aimRay);
                 // Clears the marker when nothing is in range.
-                this.indicatorA.targetTransform = (bool)this.trackingTarget ? this.trackingTarget.transform : null;
+                this.indicatorA.targetTransform = this.trackingTarget ? this.trackingTarget.transform : null;
             }
         }
 
@@ -78,17 +78,17 @@ namespace EntityStates.SoraStates
         {
             // Only enemies this team can damage are considered; the nearest one with line of sight
             // wins.
-            this.search2.teamMaskFilter = TeamMask.GetUnprotectedTeams(this.teamComponent.teamIndex);
-            this.search2.filterByLoS = true;
-            this.search2.searchOrigin = aimRay.origin;
-            this.search2.searchDirection = aimRay.direction;
-            this.search2.sortMode = BullseyeSearch.SortMode.Distance;
-            this.search2.maxDistanceFilter = this.maxTrackingDistance;
-            this.search2.maxAngleFilter = this.maxTrackingAngle;
-            this.search2.RefreshCandidates();
+            this.search.teamMaskFilter = TeamMask.GetUnprotectedTeams(this.teamComponent.teamIndex);
+            this.search.filterByLoS = true;
+            this.search.searchOrigin = aimRay.origin;
+            this.search.searchDirection = aimRay.direction;
+            this.search.sortMode = BullseyeSearch.SortMode.Distance;
+            this.search.maxDistanceFilter = this.maxTrackingDistance;
+            this.search.maxAngleFilter = this.maxTrackingAngle;
+            this.search.RefreshCandidates();
             // Keeps the character from locking onto itself.
-            this.search2.FilterOutGameObject(base.gameObject);
-            this.trackingTarget = this.search2.GetResults().FirstOrDefault<HurtBox>();
+            this.search.FilterOutGameObject(base.gameObject);
+            this.trackingTarget = this.search.GetResults().FirstOrDefault<HurtBox>();
         }
     }
 }

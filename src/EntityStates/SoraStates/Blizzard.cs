@@ -21,7 +21,7 @@ namespace EntityStates.SoraStates
         float duration;
         HurtBox lockOn;
         private bool hasShot = false;
-        Vector3 AimDireciton;
+        Vector3 aimDirection;
         public enum ComboState
         {
             Combo1,
@@ -183,7 +183,7 @@ namespace EntityStates.SoraStates
         public void Shoot()
         {
             hasShot = true;
-            ProjectileManager.instance.FireProjectile(Sora.Sora.BlizzardProjectile, transform.position, Util.QuaternionSafeLookRotation(AimDireciton), gameObject, damageCoefficient * damageStat, 0f, Util.CheckRoll(critStat, characterBody.master), DamageColorIndex.Default, null, -1f);
+            ProjectileManager.instance.FireProjectile(Sora.Sora.BlizzardProjectile, transform.position, Util.QuaternionSafeLookRotation(aimDirection), gameObject, damageCoefficient * damageStat, 0f, Util.CheckRoll(critStat, characterBody.master), DamageColorIndex.Default, null, -1f);
         }
         public override void FixedUpdate()
         {
@@ -193,7 +193,7 @@ namespace EntityStates.SoraStates
             characterMotor.velocity.y = 0;
             characterMotor.velocity.x = Mathf.Clamp(characterMotor.velocity.x, -1f, 1f);
             characterMotor.velocity.z = Mathf.Clamp(characterMotor.velocity.z, -1f, 1f);
-            // Only the authority sets shootDelay, so only it shoots. AimDireciton is filled in the
+            // Only the authority sets shootDelay, so only it shoots. aimDirection is filled in the
             // duration branch below, so the first-frame aim depends on the previous tick.
             if (isAuthority && fixedAge >= shootDelay && !hasShot)
             {
@@ -207,25 +207,24 @@ namespace EntityStates.SoraStates
                 if (inputBank.skill1.down && !(comboState == ComboState.Combo3))
                 {
                     Fire fire = new Fire();
-                    fire.comboState = (Fire.ComboState)System.Enum.ToObject(typeof(Fire.ComboState), ((int)comboState) + 1);
+                    fire.comboState = (Fire.ComboState)((int)comboState + 1);
                     outer.SetNextState(fire);
                     return;
                 }
                 else if (inputBank.skill2.down && !(comboState == ComboState.Combo3))
                 {
-                    Blizzard Blizzard = new Blizzard();
-                    // The enum value is built from Fire.ComboState's type, but the cast targets
-                    // Blizzard.ComboState. This works because both enums declare the same three
-                    // members in the same order.
-                    Blizzard.comboState = (Blizzard.ComboState)System.Enum.ToObject(typeof(Fire.ComboState), ((int)comboState) + 1);
-                    outer.SetNextState(Blizzard);
+                    Blizzard blizzard = new Blizzard();
+                    // The step carries over by number, which works because the ComboState enums
+                    // declare the same three members in the same order.
+                    blizzard.comboState = (Blizzard.ComboState)((int)comboState + 1);
+                    outer.SetNextState(blizzard);
                     return;
                 }
                 else if (inputBank.skill3.down && !(comboState == ComboState.Combo3))
                 {
-                    Thunder Thunder = new Thunder();
-                    Thunder.comboState = (Thunder.ComboState)System.Enum.ToObject(typeof(Fire.ComboState), ((int)comboState) + 1);
-                    outer.SetNextState(Thunder);
+                    Thunder thunder = new Thunder();
+                    thunder.comboState = (Thunder.ComboState)((int)comboState + 1);
+                    outer.SetNextState(thunder);
                     return;
                 }
             }
@@ -236,14 +235,14 @@ namespace EntityStates.SoraStates
             {
                 if (lockOn && HasLockOn)
                 {
-                    AimDireciton = (lockOn.transform.position - transform.position);
+                    aimDirection = (lockOn.transform.position - transform.position);
                     // The vertical aim is clamped to ±5 units, not normalized, which limits how
                     // steep the shot can be toward a target far above or below.
-                    AimDireciton.y = Mathf.Clamp(AimDireciton.y, -5, 5);
-                    characterDirection.moveVector = AimDireciton;
+                    aimDirection.y = Mathf.Clamp(aimDirection.y, -5, 5);
+                    characterDirection.moveVector = aimDirection;
                 } else
                 {
-                    AimDireciton = characterDirection.forward;
+                    aimDirection = characterDirection.forward;
                 }
             }
         }

@@ -41,25 +41,25 @@ namespace EntityStates.SoraStates
 		private float finalSpeedCoefficient;
 		private Vector3 forwardDirection;
 		private float timer1;
-		private float radiu1;
-		private float dista1;
-		private float damge1;
-		private float procc1;
+		private float radius1;
+		private float distance1;
+		private float damageCoefficient1;
+		private float procCoefficient1;
 		private float timer2;
-		private float radiu2;
-		private float dista2;
-		private float damge2;
-		private float procc2;
+		private float radius2;
+		private float distance2;
+		private float damageCoefficient2;
+		private float procCoefficient2;
 		private float timer3;
-		private float radiu3;
-		private float dista3;
-		private float damge3;
-		private float procc3;
+		private float radius3;
+		private float distance3;
+		private float damageCoefficient3;
+		private float procCoefficient3;
 		private float timer4;
-		private float radiu4;
-		private float dista4;
-		private float damge4;
-		private float procc4;
+		private float radius4;
+		private float distance4;
+		private float damageCoefficient4;
+		private float procCoefficient4;
 		private bool fired1 = false;
 		private bool fired2 = false;
 		private bool fired3 = false;
@@ -289,22 +289,22 @@ namespace EntityStates.SoraStates
 					Fire fire = new Fire();
 					// Next spell gets the step after this one, so Combo1 chains into Combo2 on any
 					// of the three spells.
-					fire.comboState = (Fire.ComboState)Enum.ToObject(typeof(Fire.ComboState), (int)this.comboState + 1);
+					fire.comboState = (Fire.ComboState)((int)this.comboState + 1);
 					this.outer.SetNextState(fire);
 					return;
 				}
 				if (base.inputBank.skill2.down && comboState != Fire.ComboState.Combo3)
 				{
-					Blizzard fire = new Blizzard();
-					fire.comboState = (Blizzard.ComboState)Enum.ToObject(typeof(Blizzard.ComboState), (int)this.comboState + 1);
-					this.outer.SetNextState(fire);
+					Blizzard blizzard = new Blizzard();
+					blizzard.comboState = (Blizzard.ComboState)((int)this.comboState + 1);
+					this.outer.SetNextState(blizzard);
 					return;
 				}
 				if (base.inputBank.skill3.down && comboState != Fire.ComboState.Combo3)
 				{
-					Thunder fire = new Thunder();
-					fire.comboState = (Thunder.ComboState)Enum.ToObject(typeof(Thunder.ComboState), (int)this.comboState + 1);
-					this.outer.SetNextState(fire);
+					Thunder thunder = new Thunder();
+					thunder.comboState = (Thunder.ComboState)((int)this.comboState + 1);
+					this.outer.SetNextState(thunder);
 					return;
 				}
 			}
@@ -324,22 +324,22 @@ namespace EntityStates.SoraStates
 						// second.
 						obj = UnityEngine.Object.Instantiate(Sora.Assets.FireEffect, base.transform.position, Quaternion.LookRotation(base.characterDirection.forward));
 						UnityEngine.Object.Destroy(this.obj, 1f);
-						SphereAttack(radiu1, dista1, damge1, procc1);
+						SphereAttack(radius1, distance1, damageCoefficient1, procCoefficient1);
 						fired1 = true;
 					}
 					if (!fired2 && base.fixedAge >= timer2)
 					{
-						SphereAttack(radiu2, dista2, damge2, procc2);
+						SphereAttack(radius2, distance2, damageCoefficient2, procCoefficient2);
 						fired2 = true;
 					}
 					if (!fired3 && base.fixedAge >= timer3)
 					{
-						SphereAttack(radiu3, dista3, damge3, procc3);
+						SphereAttack(radius3, distance3, damageCoefficient3, procCoefficient3);
 						fired3 = true;
 					}
 					if (!fired4 && base.fixedAge >= timer4)
 					{
-						SphereAttack(radiu4, dista4, damge4, procc4);
+						SphereAttack(radius4, distance4, damageCoefficient4, procCoefficient4);
 						fired4 = true;
 					}
 				}
@@ -348,34 +348,34 @@ namespace EntityStates.SoraStates
 		public void SphereSetup1(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
 		{
 			this.timer1 = timer;
-			this.radiu1 = radius;
-			this.dista1 = distance;
-			this.damge1 = DamageCoefficient;
-			this.procc1 = ProcCoefficient;
+			this.radius1 = radius;
+			this.distance1 = distance;
+			this.damageCoefficient1 = DamageCoefficient;
+			this.procCoefficient1 = ProcCoefficient;
 		}
 		public void SphereSetup2(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
 		{
 			this.timer2 = timer;
-            this.radiu2 = radius;
-            this.dista2 = distance;
-            this.damge2 = DamageCoefficient;
-            this.procc2 = ProcCoefficient;
+            this.radius2 = radius;
+            this.distance2 = distance;
+            this.damageCoefficient2 = DamageCoefficient;
+            this.procCoefficient2 = ProcCoefficient;
 		}
 		public void SphereSetup3(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
 		{
 			this.timer3 = timer;
-			this.radiu3 = radius;
-			this.dista3 = distance;
-			this.damge3 = DamageCoefficient;
-			this.procc3 = ProcCoefficient;
+			this.radius3 = radius;
+			this.distance3 = distance;
+			this.damageCoefficient3 = DamageCoefficient;
+			this.procCoefficient3 = ProcCoefficient;
 		}
 		public void SphereSetup4(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
 		{
 			this.timer4 = timer;
-			this.radiu4 = radius;
-			this.dista4 = distance;
-			this.damge4 = DamageCoefficient;
-			this.procc4 = ProcCoefficient;
+			this.radius4 = radius;
+			this.distance4 = distance;
+			this.damageCoefficient4 = DamageCoefficient;
+			this.procCoefficient4 = ProcCoefficient;
 		}
 
         public void SphereAttack(float radius, float distance, float DamageCoefficient, float ProcCoefficient)
@@ -384,8 +384,7 @@ namespace EntityStates.SoraStates
 			// Sphere centre is 0.8 units above the body and moved forward by distance; every setup
 			// here uses 0, so it centres on the character.
 			Vector3 vector = base.characterMotor.transform.position + Vector3.up * 0.8f + base.characterDirection.forward * distance;
-			float num = radius;
-			Collider[] array = Physics.OverlapSphere(vector, num, LayerIndex.entityPrecise.mask);
+			Collider[] array = Physics.OverlapSphere(vector, radius, LayerIndex.entityPrecise.mask);
 			foreach (Collider collider in array)
 			{
 				HurtBox hurtBox = collider.GetComponentInChildren<HurtBox>();

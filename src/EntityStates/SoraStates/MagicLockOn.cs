@@ -71,7 +71,7 @@ namespace EntityStates.SoraStates
                 Ray aimRay = new Ray(this.inputBank.aimOrigin, this.inputBank.aimDirection);
                 this.SearchForTarget(aimRay);
                 // With no target the marker is detached and not shown on anything.
-                this.indicatorM.targetTransform = (bool)this.trackingTarget ? this.trackingTarget.transform : null;
+                this.indicatorM.targetTransform = this.trackingTarget ? this.trackingTarget.transform : null;
             }
         }
 

@@ -69,24 +69,24 @@ namespace EntityStates.SoraStates
                 if (inputBank.skill1.down)
                 {
                     Fire fire = new Fire();
-                    // Value 2 is Combo3, so any follow-up from Magnet is that skill's finisher and
-                    // cannot chain further.
-                    fire.comboState = (Fire.ComboState)System.Enum.ToObject(typeof(Fire.ComboState), 2);
+                    // Any follow-up from Magnet is Combo3, that skill's finisher, and cannot chain
+                    // further.
+                    fire.comboState = Fire.ComboState.Combo3;
                     outer.SetNextState(fire);
                     return;
                 }
                 else if (inputBank.skill2.down)
                 {
-                    Blizzard Blizzard = new Blizzard();
-                    Blizzard.comboState = (Blizzard.ComboState)System.Enum.ToObject(typeof(Fire.ComboState), 2);
-                    outer.SetNextState(Blizzard);
+                    Blizzard blizzard = new Blizzard();
+                    blizzard.comboState = Blizzard.ComboState.Combo3;
+                    outer.SetNextState(blizzard);
                     return;
                 }
                 else if (inputBank.skill3.down)
                 {
-                    Thunder Thunder = new Thunder();
-                    Thunder.comboState = (Thunder.ComboState)System.Enum.ToObject(typeof(Fire.ComboState), 2);
-                    outer.SetNextState(Thunder);
+                    Thunder thunder = new Thunder();
+                    thunder.comboState = Thunder.ComboState.Combo3;
+                    outer.SetNextState(thunder);
                     return;
                 }
             }

@@ -221,24 +221,24 @@ namespace EntityStates.SoraStates
                 if (inputBank.skill1.down && !(comboState == ComboState.Combo3))
                 {
                     Fire fire = new Fire();
-                    fire.comboState = (Fire.ComboState)System.Enum.ToObject(typeof(Fire.ComboState), ((int)comboState) + 1);
+                    fire.comboState = (Fire.ComboState)((int)comboState + 1);
                     outer.SetNextState(fire);
                     return;
                 }
                 else if (inputBank.skill2.down && !(comboState == ComboState.Combo3))
                 {
-                    Blizzard Blizzard = new Blizzard();
-                    // The enum value is built from Fire.ComboState's type. This only works while
-                    // all three ComboState enums keep the same member order.
-                    Blizzard.comboState = (Blizzard.ComboState)System.Enum.ToObject(typeof(Fire.ComboState), ((int)comboState) + 1); 
-                    outer.SetNextState(Blizzard);
+                    Blizzard blizzard = new Blizzard();
+                    // The step carries over by number. This only works while all three ComboState
+                    // enums keep the same member order.
+                    blizzard.comboState = (Blizzard.ComboState)((int)comboState + 1);
+                    outer.SetNextState(blizzard);
                     return;
                 }
                 else if (inputBank.skill3.down && !(comboState == ComboState.Combo3))
                 {
-                    Thunder Thunder = new Thunder();
-                    Thunder.comboState = (Thunder.ComboState)System.Enum.ToObject(typeof(Fire.ComboState), ((int)comboState) + 1);
-                    outer.SetNextState(Thunder);
+                    Thunder thunder = new Thunder();
+                    thunder.comboState = (Thunder.ComboState)((int)comboState + 1);
+                    outer.SetNextState(thunder);
                     return;
                 }
             }
