@@ -50,7 +50,7 @@ namespace EntityStates.SoraStates
         private bool hasSwung = false;
 
         public ComboState comboState;
-        private bool bool2;
+        private bool grounded;
 
         private bool fired1 = false;
         private bool fired2 = false;
@@ -61,46 +61,46 @@ namespace EntityStates.SoraStates
         private bool fired7 = false;
 
         private float timer1;
-        private float radiu1;
-        private float dista1;
-        private float damge1;
-        private float procc1;
+        private float radius1;
+        private float distance1;
+        private float damageCoefficient1;
+        private float procCoefficient1;
 
         private float timer2;
-        private float radiu2;
-        private float dista2;
-        private float damge2;
-        private float procc2;
+        private float radius2;
+        private float distance2;
+        private float damageCoefficient2;
+        private float procCoefficient2;
 
         private float timer3;
-        private float radiu3;
-        private float dista3;
-        private float damge3;
-        private float procc3;
+        private float radius3;
+        private float distance3;
+        private float damageCoefficient3;
+        private float procCoefficient3;
 
         private float timer4;
-        private float radiu4;
-        private float dista4;
-        private float damge4;
-        private float procc4;
+        private float radius4;
+        private float distance4;
+        private float damageCoefficient4;
+        private float procCoefficient4;
 
         private float timer5;
-        private float radiu5;
-        private float dista5;
-        private float damge5;
-        private float procc5;
+        private float radius5;
+        private float distance5;
+        private float damageCoefficient5;
+        private float procCoefficient5;
 
         private float timer6;
-        private float radiu6;
-        private float dista6;
-        private float damge6;
-        private float procc6;
+        private float radius6;
+        private float distance6;
+        private float damageCoefficient6;
+        private float procCoefficient6;
 
         private float timer7;
-        private float radiu7;
-        private float dista7;
-        private float damge7;
-        private float procc7;
+        private float radius7;
+        private float distance7;
+        private float damageCoefficient7;
+        private float procCoefficient7;
 
         //Magic
         private float shot1 = 0.1f;
@@ -113,15 +113,15 @@ namespace EntityStates.SoraStates
         private float shot8 = 1.2f;
         private float shot9 = 1.5f;
 
-        private bool a = false;
-        private bool b = false;
-        private bool c = false;
-        private bool d = false;
-        private bool e = false;
-        private bool f = false;
-        private bool g = false;
-        private bool h = false;
-        private bool i = false;
+        private bool firedShot1 = false;
+        private bool firedShot2 = false;
+        private bool firedShot3 = false;
+        private bool firedShot4 = false;
+        private bool firedShot5 = false;
+        private bool firedShot6 = false;
+        private bool firedShot7 = false;
+        private bool firedShot8 = false;
+        private bool firedShot9 = false;
 
 
         private bool HasLockOn = false;
@@ -135,7 +135,7 @@ namespace EntityStates.SoraStates
         public static float baseEarlyExitDuration = 0.2f;
         public static float forceMagnitude = 1f;
 
-        private GameObject DisasterManet;
+        private GameObject disasterMagnet;
         private Sora.ManaHandler.Formchange currentFormchange;
 
         public enum ComboState
@@ -182,8 +182,7 @@ namespace EntityStates.SoraStates
             ASCM = 1f * attackSpeedStat;
             earlyExitDuration = baseEarlyExitDuration;
             animator = GetModelAnimator();
-            bool boo = animator.GetBool("isMoving");
-            bool2 = animator.GetBool("isGrounded");
+            grounded = animator.GetBool("isGrounded");
             hasHit = false;
             duration = 1f;
             isExplosion = false;
@@ -242,9 +241,9 @@ namespace EntityStates.SoraStates
 
                                 comboState = ComboState.Combo1;
 
-                                // bool2 is the animator's isGrounded flag taken at entry. False
+                                // grounded is the animator's isGrounded flag taken at entry. False
                                 // means an aerial variant.
-                                if (bool2 == false)
+                                if (grounded == false)
                                 {
                                     duration = 1f;
                                     PlayAnimation("FullBody, Override", "Air1", "GroundAttack.playbackRate", this.duration);
@@ -287,7 +286,7 @@ namespace EntityStates.SoraStates
                                 }
                                 break;
                             case ComboState.Combo2:
-                                if (bool2 == false)
+                                if (grounded == false)
                                 {
                                     duration = 1f;
                                     PlayAnimation("FullBody, Override", "Air2", "GroundAttack.playbackRate", this.duration);
@@ -320,7 +319,7 @@ namespace EntityStates.SoraStates
 
                                 break;
                             case ComboState.Combo3:
-                                if (bool2 == false)
+                                if (grounded == false)
                                 {
                                     duration = 1.3f;
                                     PlayAnimation("FullBody, Override", "Air3", "GroundAttack.playbackRate", this.duration);
@@ -359,7 +358,7 @@ namespace EntityStates.SoraStates
                                 // here and the next press starts again from Combo1.
                                 isFinisher = true;
 
-                                if (bool2 == false)
+                                if (grounded == false)
                                 {
                                     duration = 1.9f;
                                     PlayAnimation("FullBody, Override", "AerialFinish", "GroundAttack.playbackRate", this.duration);
@@ -431,7 +430,7 @@ namespace EntityStates.SoraStates
                         {
                             default:
                                 comboState = ComboState.Combo1;
-                                if (bool2 == false)
+                                if (grounded == false)
                                 {
                                     duration = 1f;
                                     PlayAnimation("FullBody, Override", "ValourAir1", "GroundAttack.playbackRate", this.duration);
@@ -476,7 +475,7 @@ namespace EntityStates.SoraStates
                                 }
                                 break;
                             case ComboState.Combo2:
-                                if (bool2 == false)
+                                if (grounded == false)
                                 {
                                     duration = 1f;
                                     PlayAnimation("FullBody, Override", "ValourAir2", "GroundAttack.playbackRate", this.duration);
@@ -521,7 +520,7 @@ namespace EntityStates.SoraStates
 
                                 break;
                             case ComboState.Combo3:
-                                if (bool2 == false)
+                                if (grounded == false)
                                 {
                                     duration = 1f;
                                     PlayAnimation("FullBody, Override", "ValourAirFinish", "GroundAttack.playbackRate", this.duration);
@@ -569,7 +568,7 @@ namespace EntityStates.SoraStates
                             // directly through the skill2 branch in FixedUpdate.
                             case ComboState.Combo4:
                                 isFinisher = true;
-                                if (bool2 == false)
+                                if (grounded == false)
                                 {
                                     duration = 1f;
                                     PlayAnimation("FullBody, Override", "ValourAirFinish", "GroundAttack.playbackRate", this.duration);
@@ -635,7 +634,7 @@ namespace EntityStates.SoraStates
                             initialRotation = base.characterDirection.forward;
                         }
 
-                        if (bool2 == true)
+                        if (grounded == true)
                         {
                             switch (comboState)
                             {
@@ -768,8 +767,8 @@ namespace EntityStates.SoraStates
 
                                 // The sphere is spawned 0.65 units above the character, follows it
                                 // every tick in FixedUpdate, and is destroyed after 4 s.
-                                DisasterManet = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Projectiles/GravSphere"), this.transform.position + Vector3.up * 0.65f, Quaternion.Euler(base.characterDirection.forward));
-                                UnityEngine.Object.Destroy(DisasterManet, 4f);
+                                disasterMagnet = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Projectiles/GravSphere"), this.transform.position + Vector3.up * 0.65f, Quaternion.Euler(base.characterDirection.forward));
+                                UnityEngine.Object.Destroy(disasterMagnet, 4f);
 
                                 //Giant Hit 1
                                 SphereSetup1(10f, 0f, 8f, 1f, 0.5f);
@@ -808,10 +807,10 @@ namespace EntityStates.SoraStates
         /// </summary>
         public GameObject EffectCreate(GameObject Obj, float Duration)
         {
-            GameObject preV = UnityEngine.Object.Instantiate(Obj, this.transform.position, Quaternion.Euler(base.characterDirection.forward));
-            UnityEngine.Object.Destroy(preV, Duration);
+            GameObject effect = UnityEngine.Object.Instantiate(Obj, this.transform.position, Quaternion.Euler(base.characterDirection.forward));
+            UnityEngine.Object.Destroy(effect, Duration);
 
-            return preV;
+            return effect;
         }
 
 
@@ -834,64 +833,64 @@ namespace EntityStates.SoraStates
         public void SphereSetup1(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
         {
             timer1 = timer;
-            radiu1 = radius;
-            dista1 = distance;
-            damge1 = DamageCoefficient;
-            procc1 = ProcCoefficient;
+            radius1 = radius;
+            distance1 = distance;
+            damageCoefficient1 = DamageCoefficient;
+            procCoefficient1 = ProcCoefficient;
         }
 
         public void SphereSetup2(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
         {
             timer2 = timer;
-            radiu2 = radius;
-            dista2 = distance;
-            damge2 = DamageCoefficient;
-            procc2 = ProcCoefficient;
+            radius2 = radius;
+            distance2 = distance;
+            damageCoefficient2 = DamageCoefficient;
+            procCoefficient2 = ProcCoefficient;
         }
 
         public void SphereSetup3(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
         {
             timer3 = timer;
-            radiu3 = radius;
-            dista3 = distance;
-            damge3 = DamageCoefficient;
-            procc3 = ProcCoefficient;
+            radius3 = radius;
+            distance3 = distance;
+            damageCoefficient3 = DamageCoefficient;
+            procCoefficient3 = ProcCoefficient;
         }
 
         public void SphereSetup4(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
         {
             timer4 = timer;
-            radiu4 = radius;
-            dista4 = distance;
-            damge4 = DamageCoefficient;
-            procc4 = ProcCoefficient;
+            radius4 = radius;
+            distance4 = distance;
+            damageCoefficient4 = DamageCoefficient;
+            procCoefficient4 = ProcCoefficient;
         }
 
         public void SphereSetup5(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
         {
             timer5 = timer;
-            radiu5 = radius;
-            dista5 = distance;
-            damge5 = DamageCoefficient;
-            procc5 = ProcCoefficient;
+            radius5 = radius;
+            distance5 = distance;
+            damageCoefficient5 = DamageCoefficient;
+            procCoefficient5 = ProcCoefficient;
         }
 
         public void SphereSetup6(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
         {
             timer6 = timer;
-            radiu6 = radius;
-            dista6 = distance;
-            damge6 = DamageCoefficient;
-            procc6 = ProcCoefficient;
+            radius6 = radius;
+            distance6 = distance;
+            damageCoefficient6 = DamageCoefficient;
+            procCoefficient6 = ProcCoefficient;
         }
 
         public void SphereSetup7(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float timer)
         {
             timer7 = timer;
-            radiu7 = radius;
-            dista7 = distance;
-            damge7 = DamageCoefficient;
-            procc7 = ProcCoefficient;
+            radius7 = radius;
+            distance7 = distance;
+            damageCoefficient7 = DamageCoefficient;
+            procCoefficient7 = ProcCoefficient;
         }
 
 
@@ -906,28 +905,27 @@ namespace EntityStates.SoraStates
             // The centre is 0.8 units above the motor and pushed forward by distance. With
             // distance 0, the sphere surrounds the character.
             Vector3 PointOfFocus = characterMotor.transform.position + Vector3.up * 0.8f + base.characterDirection.forward * distance;
-            float Radius = radius;
-            Collider[] targets = Physics.OverlapSphere(PointOfFocus, Radius, LayerIndex.entityPrecise.mask);
+            Collider[] targets = Physics.OverlapSphere(PointOfFocus, radius, LayerIndex.entityPrecise.mask);
             foreach (Collider collider in targets)
             {
-                HurtBox hurtbox2 = collider.GetComponentInChildren<HurtBox>();
-                if (!(HurtboxesHit.Where((HurtBoxGroup x) => x == hurtbox2.hurtBoxGroup).Count() > 0))
+                HurtBox hurtbox = collider.GetComponentInChildren<HurtBox>();
+                if (!(HurtboxesHit.Where((HurtBoxGroup x) => x == hurtbox.hurtBoxGroup).Count() > 0))
                 {
                     // Colliders on the attacker's own team are skipped, so allies and the attacker
                     // take no damage.
-                    if (hurtbox2.GetComponent<HurtBox>().teamIndex != teamComponent.teamIndex)
+                    if (hurtbox.GetComponent<HurtBox>().teamIndex != teamComponent.teamIndex)
                     {
-                        HurtboxesHit.Add(hurtbox2.hurtBoxGroup);
+                        HurtboxesHit.Add(hurtbox.hurtBoxGroup);
                         DamageInfo damageInfo = new DamageInfo();
                         damageInfo.damage = damageStat * DamageCoefficient * ASCM;
                         damageInfo.attacker = base.gameObject;
                         damageInfo.procCoefficient = ProcCoefficient;
-                        damageInfo.position = hurtbox2.transform.position;
+                        damageInfo.position = hurtbox.transform.position;
                         damageInfo.crit = RollCrit();
                         // Every sphere hit stuns for one second, whatever the form.
                         damageInfo.damageType = DamageType.Stun1s;
-                        hurtbox2.healthComponent.TakeDamage(damageInfo);
-                        hurtbox2 = null;
+                        hurtbox.healthComponent.TakeDamage(damageInfo);
+                        hurtbox = null;
                         damageInfo = null;
 
                         // A landed hit allows the next combo step and, through OnExit, further
@@ -996,19 +994,19 @@ namespace EntityStates.SoraStates
 
                     if (base.inputBank.skill1.down && hasHit == true && isFinisher == false)
                     {
-                        AttackCommand nextAtkAttack = new AttackCommand();
+                        AttackCommand nextAttack = new AttackCommand();
                         // The step number goes up by one. Since a finisher never chains, this only
                         // runs from steps below Combo4.
-                        nextAtkAttack.comboState = (AttackCommand.ComboState)(((int)this.comboState) + 1);
-                        this.outer.SetNextState(nextAtkAttack);
+                        nextAttack.comboState = (AttackCommand.ComboState)(((int)this.comboState) + 1);
+                        this.outer.SetNextState(nextAttack);
                         return;
 
                     }
                     else if (currentFormchange == Sora.ManaHandler.Formchange.ValourForm && base.inputBank.skill2.down && hasHit == true && isFinisher == false)
                     {
-                        AttackCommand nextAtkAttack = new AttackCommand();
-                        nextAtkAttack.comboState = ComboState.Combo4;
-                        this.outer.SetNextState(nextAtkAttack);
+                        AttackCommand nextAttack = new AttackCommand();
+                        nextAttack.comboState = ComboState.Combo4;
+                        this.outer.SetNextState(nextAttack);
                         return;
 
                     }
@@ -1034,43 +1032,43 @@ namespace EntityStates.SoraStates
                     //THEN fire the SphereAttack, this will only occur once
                     if (!fired1 && base.fixedAge >= timer1)
                     {
-                        SphereAttack(radiu1, dista1, damge1, procc1);
+                        SphereAttack(radius1, distance1, damageCoefficient1, procCoefficient1);
                         fired1 = true;
                     }
 
                     if (!fired2 && base.fixedAge >= timer2)
                     {
-                        SphereAttack(radiu2, dista2, damge2, procc2);
+                        SphereAttack(radius2, distance2, damageCoefficient2, procCoefficient2);
                         fired2 = true;
                     }
 
                     if (!fired3 && base.fixedAge >= timer3)
                     {
-                        SphereAttack(radiu3, dista3, damge3, procc3);
+                        SphereAttack(radius3, distance3, damageCoefficient3, procCoefficient3);
                         fired3 = true;
                     }
 
                     if (!fired4 && base.fixedAge >= timer4)
                     {
-                        SphereAttack(radiu4, dista4, damge4, procc4);
+                        SphereAttack(radius4, distance4, damageCoefficient4, procCoefficient4);
                         fired4 = true;
                     }
 
                     if (!fired5 && base.fixedAge >= timer5)
                     {
-                        SphereAttack(radiu5, dista5, damge5, procc5);
+                        SphereAttack(radius5, distance5, damageCoefficient5, procCoefficient5);
                         fired5 = true;
                     }
 
                     if (!fired6 && base.fixedAge >= timer6)
                     {
-                        SphereAttack(radiu6, dista6, damge6, procc6);
+                        SphereAttack(radius6, distance6, damageCoefficient6, procCoefficient6);
                         fired6 = true;
                     }
 
                     if (!fired7 && base.fixedAge >= timer7)
                     {
-                        SphereAttack(radiu7, dista7, damge7, procc7);
+                        SphereAttack(radius7, distance7, damageCoefficient7, procCoefficient7);
                         fired7 = true;
                     }
 
@@ -1114,50 +1112,50 @@ namespace EntityStates.SoraStates
                     }
                     else
                     {
-                        if (base.fixedAge >= shot1 && !a)
+                        if (base.fixedAge >= shot1 && !firedShot1)
                         {
                             FireOrbArrow(1f);
-                            a = true;
+                            firedShot1 = true;
                         }
-                        if (base.fixedAge >= shot2 && !b)
+                        if (base.fixedAge >= shot2 && !firedShot2)
                         {
                             FireOrbArrow(1f);
-                            b = true;
+                            firedShot2 = true;
                         }
-                        if (base.fixedAge >= shot3 && !c)
+                        if (base.fixedAge >= shot3 && !firedShot3)
                         {
                             FireOrbArrow(1f);
-                            c = true;
+                            firedShot3 = true;
                         }
-                        if (base.fixedAge >= shot4 && !d)
+                        if (base.fixedAge >= shot4 && !firedShot4)
                         {
                             FireOrbArrow(1f);
-                            d = true;
+                            firedShot4 = true;
                         }
-                        if (base.fixedAge >= shot5 && !e)
+                        if (base.fixedAge >= shot5 && !firedShot5)
                         {
                             FireOrbArrow(1f);
-                            e = true;
+                            firedShot5 = true;
                         }
-                        if (base.fixedAge >= shot6 && !f)
+                        if (base.fixedAge >= shot6 && !firedShot6)
                         {
                             FireOrbArrow(1.5f);
-                            f = true;
+                            firedShot6 = true;
                         }
-                        if (base.fixedAge >= shot7 && !g)
+                        if (base.fixedAge >= shot7 && !firedShot7)
                         {
                             FireOrbArrow(1.5f);
-                            g = true;
+                            firedShot7 = true;
                         }
-                        if (base.fixedAge >= shot8 && !h)
+                        if (base.fixedAge >= shot8 && !firedShot8)
                         {
                             FireOrbArrow(1.5f);
-                            h = true;
+                            firedShot8 = true;
                         }
-                        if (base.fixedAge >= shot9 && !i)
+                        if (base.fixedAge >= shot9 && !firedShot9)
                         {
                             FireOrbArrow(3f);
-                            i = true;
+                            firedShot9 = true;
                         }
                     }
 
@@ -1194,33 +1192,33 @@ namespace EntityStates.SoraStates
             {
                 if (base.characterMotor && base.characterDirection)
                 {
-                    if (bool2 == false)
+                    if (grounded == false)
                     {
                         RecalculateMoveSpeed();
-                        Vector3 vector4 = this.forwardDirection * this.MoveSpeed;
-                        float d3 = vector4.y;
-                        vector4.y = 0f;
+                        Vector3 vector = this.forwardDirection * this.MoveSpeed;
+                        float y = vector.y;
+                        vector.y = 0f;
                         // Movement along forwardDirection is clamped to zero or more, so negative
                         // speed coefficients cannot move the character backwards here.
-                        float d4 = Mathf.Max(Vector3.Dot(vector4, this.forwardDirection), 0f);
-                        vector4 = this.forwardDirection * d4;
+                        float d = Mathf.Max(Vector3.Dot(vector, this.forwardDirection), 0f);
+                        vector = this.forwardDirection * d;
                         // In the air, vertical speed is at least 1, so aerial moves lift slightly
                         // instead of falling.
-                        vector4.y += Mathf.Max(d3, 1f);
-                        base.characterMotor.velocity = vector4;
+                        vector.y += Mathf.Max(y, 1f);
+                        base.characterMotor.velocity = vector;
                     }
                     else
                     {
                         RecalculateMoveSpeed();
-                        Vector3 vector4 = this.forwardDirection * this.MoveSpeed;
-                        float d3 = vector4.y;
-                        vector4.y = 0f;
-                        float d4 = Mathf.Max(Vector3.Dot(vector4, this.forwardDirection), 0f);
-                        vector4 = this.forwardDirection * d4;
+                        Vector3 vector = this.forwardDirection * this.MoveSpeed;
+                        float y = vector.y;
+                        vector.y = 0f;
+                        float d = Mathf.Max(Vector3.Dot(vector, this.forwardDirection), 0f);
+                        vector = this.forwardDirection * d;
                         // On the ground, vertical speed is at least -0.5, which keeps a light
                         // downward push.
-                        vector4.y += Mathf.Max(d3, -0.5f);
-                        base.characterMotor.velocity = vector4;
+                        vector.y += Mathf.Max(y, -0.5f);
+                        base.characterMotor.velocity = vector;
                     }
 
                 }
@@ -1228,9 +1226,9 @@ namespace EntityStates.SoraStates
 
             }
 
-            if (DisasterManet)
+            if (disasterMagnet)
             {
-                DisasterManet.transform.position = this.transform.position + Vector3.up * 0.65f;
+                disasterMagnet.transform.position = this.transform.position + Vector3.up * 0.65f;
             }
 
             // Before ParticleSpawnTimer (15 s unless EffectSetup set it), nothing is spawned.

@@ -222,13 +222,13 @@ namespace EntityStates.SoraStates
             this.characterAnimator.Play("Idle", 0);
         }
 
-        public void ToValour(CharacterModel input1, Animator input2)
+        public void ToValour(CharacterModel model, Animator animator)
         {
             // Model and animator are cached once; later calls ignore the arguments.
             if (this.characterModel == null)
             {
-                this.characterModel=input1;
-                this.characterAnimator = input2;
+                this.characterModel = model;
+                this.characterAnimator = animator;
             }
             // With too little drive nothing changes, not even the visuals.
             if (this.driveAmount >= 3)
@@ -259,12 +259,12 @@ namespace EntityStates.SoraStates
             }
         }
 
-        public void ToWisdom(CharacterModel input1, Animator input2)
+        public void ToWisdom(CharacterModel model, Animator animator)
         {
             if (this.characterModel == null)
             {
-                this.characterModel = input1;
-                this.characterAnimator = input2;
+                this.characterModel = model;
+                this.characterAnimator = animator;
             }
             if (this.driveAmount >= 3)
             {
@@ -289,12 +289,12 @@ namespace EntityStates.SoraStates
             }
         }
 
-        public void ToMaster(CharacterModel input1, Animator input2)
+        public void ToMaster(CharacterModel model, Animator animator)
         {
             if (this.characterModel == null)
             {
-                this.characterModel = input1;
-                this.characterAnimator = input2;
+                this.characterModel = model;
+                this.characterAnimator = animator;
             }
             if (this.driveAmount >= 4)
             {

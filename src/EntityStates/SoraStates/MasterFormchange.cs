@@ -51,27 +51,26 @@ namespace EntityStates.SoraStates
         {
             List<HurtBoxGroup> hurtBoxGroupList = new List<HurtBoxGroup>();
             Vector3 p = base.characterMotor.transform.position + Vector3.up * 0.8f + base.characterDirection.forward * distance;
-            float radius2 = radius;
-            foreach (Collider collider in Physics.OverlapSphere(p, radius2, LayerIndex.entityPrecise.mask))
+            foreach (Collider collider in Physics.OverlapSphere(p, radius, LayerIndex.entityPrecise.mask))
             {
-                HurtBox hurtbox2 = collider.GetComponentInChildren<HurtBox>();
+                HurtBox hurtbox = collider.GetComponentInChildren<HurtBox>();
                 // A body with several colliders would be hit once per collider without this
                 // per-group check.
-                if (hurtBoxGroupList.Where(x => x == hurtbox2.hurtBoxGroup).Count() <= 0)
+                if (hurtBoxGroupList.Where(x => x == hurtbox.hurtBoxGroup).Count() <= 0)
                 {
-                    if (hurtbox2.GetComponent<HurtBox>().teamIndex != this.teamComponent.teamIndex)
+                    if (hurtbox.GetComponent<HurtBox>().teamIndex != this.teamComponent.teamIndex)
                     {
-                        hurtBoxGroupList.Add(hurtbox2.hurtBoxGroup);
+                        hurtBoxGroupList.Add(hurtbox.hurtBoxGroup);
                         DamageInfo damageInfo = new DamageInfo();
 
                         damageInfo.damage = this.damageStat * DamageCoefficient;
                         damageInfo.attacker = base.gameObject;
                         damageInfo.procCoefficient = ProcCoefficient;
-                        damageInfo.position = hurtbox2.transform.position;
+                        damageInfo.position = hurtbox.transform.position;
                         damageInfo.crit = base.RollCrit();
                         damageInfo.damageType = DamageType.Stun1s;
 
-                        hurtbox2.healthComponent.TakeDamage(damageInfo);
+                        hurtbox.healthComponent.TakeDamage(damageInfo);
                     }
                 }
             }

@@ -23,7 +23,7 @@ namespace EntityStates.SoraStates
 		private Vector3 forwardDirection;
 		private Animator animator;
 		private Vector3 previousPosition;
-		public bool bool2;
+		public bool grounded;
 		private bool canRun;
 		private bool canDodge;
 		private ManaHandler manaHandler;
@@ -39,7 +39,7 @@ namespace EntityStates.SoraStates
 			this.animator = base.GetModelAnimator();
 			// Read once here; landing or leaving the ground mid-state does not switch between run
 			// and dodge.
-			bool2 = animator.GetBool("isGrounded");
+			grounded = animator.GetBool("isGrounded");
 			manaHandler = GetComponent<ManaHandler>();
 			// Ground run is allowed only in base or wisdom form, air dodge only in base or master
 			// form; either also needs the handler's flag.
@@ -53,17 +53,17 @@ namespace EntityStates.SoraStates
 				// instances the value comes from deserialization instead.
 				this.forwardDirection = ((base.inputBank.moveVector == Vector3.zero) ? base.characterDirection.forward : base.inputBank.moveVector).normalized;
 			}
-				if (bool2 && canRun)
+				if (grounded && canRun)
 				{
 					PlayAnimation("Body", "QuickRun", "QuickRun.playbackRate", this.duration);
 					AkSoundEngine.PostEvent(1775514257u, characterBody.gameObject);
 				}
-				else if (!bool2 && canDodge)
+				else if (!grounded && canDodge)
 				{
 					PlayAnimation("Body", "AerialDodge", "QuickRun.playbackRate", this.duration);
 				}
 			this.RecalculateRollSpeed();
-			if (this.characterMotor && this.characterDirection && bool2 && canRun)
+			if (this.characterMotor && this.characterDirection && grounded && canRun)
 			{
 				// Only the ground run sets velocity on entry; the air dodge is driven solely from
 				// FixedUpdate.
@@ -71,10 +71,10 @@ namespace EntityStates.SoraStates
 				this.characterMotor.velocity = this.forwardDirection * this.rollSpeed;
 				initialRotation = this.forwardDirection;
 			}
-			Vector3 vector2 = this.characterMotor ? this.characterMotor.velocity : Vector3.zero;
+			Vector3 velocity = this.characterMotor ? this.characterMotor.velocity : Vector3.zero;
 			// Seeding previousPosition one velocity-step behind makes the first FixedUpdate see a
 			// nonzero displacement along that velocity.
-			this.previousPosition = base.transform.position - vector2;
+			this.previousPosition = base.transform.position - velocity;
 		}
 
 		private void RecalculateRollSpeed()
@@ -95,13 +95,13 @@ namespace EntityStates.SoraStates
 			base.FixedUpdate();
 			// Direction of actual movement since last tick; a zero displacement skips the velocity
 			// update for that tick.
-			Vector3 a = (base.transform.position - this.previousPosition).normalized;
-			if (this.characterMotor && this.characterDirection && a != Vector3.zero)
+			Vector3 direction = (base.transform.position - this.previousPosition).normalized;
+			if (this.characterMotor && this.characterDirection && direction != Vector3.zero)
 			{
-				if (bool2 && canRun)
+				if (grounded && canRun)
 				{
 					this.RecalculateRollSpeed();
-					Vector3 vector = a * this.rollSpeed;
+					Vector3 vector = direction * this.rollSpeed;
 					float y = vector.y;
 					vector.y = 0f;
 					// Only the forward component is kept and negatives are clamped to 0, so the
@@ -114,10 +114,10 @@ namespace EntityStates.SoraStates
 					// Cleared every tick of the run, so one run spends the handler's flag.
 					GetComponent<AerialDodgeHandler>().canRun = false;
 				}
-				else if (!bool2 && canDodge)
+				else if (!grounded && canDodge)
 				{
 					this.RecalculateDodgeSpeed();
-					Vector3 vector = a * this.rollSpeed;
+					Vector3 vector = direction * this.rollSpeed;
 					float y = vector.y;
 					vector.y = 11f;
 					float d = Mathf.Max(Vector3.Dot(vector, this.forwardDirection), 0f);
@@ -142,7 +142,7 @@ namespace EntityStates.SoraStates
 				base.cameraTargetParams.fovOverride = -1f;
 			}
 			// Only an air dodge consumes canDodge; a ground run leaves it set.
-			if (!bool2)
+			if (!grounded)
 			{
 				GetComponent<AerialDodgeHandler>().canDodge = false;
 			}

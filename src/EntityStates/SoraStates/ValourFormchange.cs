@@ -42,8 +42,7 @@ namespace EntityStates.SoraStates
         {
             List<RoR2.HurtBoxGroup> list = new List<RoR2.HurtBoxGroup>();
             Vector3 position = characterMotor.transform.position + UnityEngine.Vector3.up * 0.8f + characterDirection.forward * distance;
-            float radius2 = radius;
-            foreach (Collider collider in Physics.OverlapSphere(position, radius2, RoR2.LayerIndex.entityPrecise.mask))
+            foreach (Collider collider in Physics.OverlapSphere(position, radius, RoR2.LayerIndex.entityPrecise.mask))
             {
                 RoR2.HurtBox hurtbox = collider.GetComponentInChildren<RoR2.HurtBox>();
                 // Each HurtBoxGroup is hit once even if several of its colliders overlap the
