@@ -290,7 +290,7 @@ namespace Sora
                 {
                     // After a hit the character is kept aloft in the air, except on the third
                     // swing.
-                    if (!characterMotor.isGrounded && !(comboState == 3))
+                    if (!characterMotor.isGrounded && !comboFinisher)
                     {
                         SmallHop(characterMotor, 0f);
                     }
@@ -350,7 +350,7 @@ namespace Sora
                 // never chains, while in recovery 3 wraps back to 1.
                 bool buffered = hasHit && inputBank.skill1.down;
 
-                if (comboState == 3 && !inRecovery)
+                if (comboFinisher && !inRecovery)
                 {
                     buffered = false;
                 }
@@ -371,7 +371,7 @@ namespace Sora
         {
             Primary nextState = new Primary();
             // 3 wraps to 1.
-            nextState.comboState = comboState == 3 ? 1 : comboState + 1;
+            nextState.comboState = comboFinisher ? 1 : comboState + 1;
             outer.SetNextState(nextState);
         }
 
